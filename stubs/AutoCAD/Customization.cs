@@ -153,7 +153,7 @@ namespace Autodesk.AutoCAD.Customization
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-	public partial class Application
+	public static partial class Application
 	{
 		// The menu file MENUNAME + ".cuix" as last loaded.
 		internal static Customization.CustomizationSection Menus;
