@@ -121,7 +121,8 @@ namespace StandIn.Civil
                 double l1 = ((b[1] - c[1]) * (x - c[0]) + (c[0] - b[0]) * (y - c[1])) / d;
                 double l2 = ((c[1] - a[1]) * (x - c[0]) + (a[0] - c[0]) * (y - c[1])) / d;
                 double l3 = 1 - l1 - l2;
-                if (l1 >= -Eps && l2 >= -Eps && l3 >= -Eps) return l1 * a[2] + l2 * b[2] + l3 * c[2];
+                if (l1 >= -Eps && l2 >= -Eps && l3 >= -Eps)   // kept within the corners' range against rounding
+                    return Math.Min(Math.Max(l1 * a[2] + l2 * b[2] + l3 * c[2], Math.Min(a[2], Math.Min(b[2], c[2]))), Math.Max(a[2], Math.Max(b[2], c[2])));
             }
             return null;
         }
