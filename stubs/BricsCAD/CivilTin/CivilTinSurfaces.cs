@@ -112,8 +112,8 @@ namespace Bricscad.CivilTin
             f.Set("name", Name); f.Set("description", Description); f.Set("style", (int)Style);
             f.Set("minorInterval", MinorContoursInterval); f.Set("minorColor", (int)MinorContoursColor);
             f.Set("majorInterval", MajorContoursInterval); f.Set("majorColor", (int)MajorContoursColor);
-            f.Set("points", Own.Points);
-            f.Set("boundaries", Own.Boundaries.Select(b => new object[] { b.Kind.ToString() }.Concat(b.Ring.Select(p => p.Take(2)))));
+            if (Own.Points.Count > 0) f.Set("points", Own.Points);
+            if (Own.Boundaries.Count > 0) f.Set("boundaries", Own.Boundaries.Select(b => new object[] { b.Kind.ToString() }.Concat(b.Ring.Select(p => p.Take(2)))));
         }
     }
 
