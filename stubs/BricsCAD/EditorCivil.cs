@@ -2,6 +2,7 @@
 // written from those callers, never from the maker's API.
 using System;
 using System.Linq;
+using Bricscad.ApplicationServices;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 
@@ -21,7 +22,7 @@ namespace Bricscad.EditorInput
             string mode = (snapMode ?? "").Trim().TrimStart('_').ToLowerInvariant();
             mode = mode.Length >= 3 ? mode.Substring(0, 3) : mode;
             if (mode != "end" && mode != "mid" && mode != "nea") throw new ArgumentException("eInvalidInput: unknown snap mode " + snapMode);
-            Database db = HostApplicationServices.WorkingDatabase;
+            Database db = Document.Database;
             double aperture = db.SysVars.TryGetValue("APERTURE", out object ap) ? Convert.ToDouble(ap) : 10;
             double best = double.MaxValue; Point3d a = input, b = input; double t = 0;
             foreach (Curve c in db.objects.Values.OfType<Curve>().Where(o => !o.IsErased && (o is Polyline || o is Polyline2d || o is Polyline3d)))

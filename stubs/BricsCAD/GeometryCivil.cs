@@ -1,6 +1,6 @@
 // Stand-in of the BricsCAD geometry that 005's SMPoints, SMMath and SMAlignment call besides the shared core
-// (Teigha.Geometry: Plane, Matrix3d, CoordinateSystem3d, Vector3d.AngleOnPlane; Teigha.DatabaseServices.Extents3d),
-// written from those callers, never from the maker's API.
+// (Teigha.Geometry: Plane, Matrix3d, CoordinateSystem3d, Vector3d.AngleOnPlane; Teigha.DatabaseServices: Extents3d,
+// Handle equality), written from those callers, never from the maker's API.
 using System;
 using Teigha.Geometry;
 
@@ -74,5 +74,16 @@ namespace Teigha.DatabaseServices
         public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
         public Point3d MinPoint { get; }
         public Point3d MaxPoint { get; }
+    }
+}
+
+namespace Teigha.DatabaseServices
+{
+    public partial struct Handle
+    {
+        public static bool operator ==(Handle a, Handle b) => a.Value == b.Value;
+        public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
+        public override bool Equals(object o) => o is Handle h && h.Value == Value;
+        public override int GetHashCode() => Value.GetHashCode();
     }
 }

@@ -104,7 +104,13 @@ namespace StandIn.Civil
                     double c = b - g * (b - a), d = a + g * (b - a);
                     if (d2(c) < d2(d)) b = d; else a = c;
                 }
-                double s = (a + b) / 2, v2 = d2(s);
+                double s = (a + b) / 2;
+                for (int i = 0; i < 8; i++) // refine: move along the tangent by the point's projection on it
+                {
+                    e.At(s, out double x, out double y, out double t);
+                    s = Math.Max(0, Math.Min(e.Length, s + (px - x) * Math.Cos(t) + (py - y) * Math.Sin(t)));
+                }
+                double v2 = d2(s);
                 if (v2 < best) { best = v2; station = e.StartStation + s; }
             }
             PointAt(station, 0, out double fx, out double fy, out double dir);

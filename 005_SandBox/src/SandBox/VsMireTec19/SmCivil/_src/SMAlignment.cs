@@ -422,7 +422,7 @@ namespace VellaVo.BCTools
 
                                 double alLen = alc.Length;
                                 double alMstaIn = alc.StartStation;
-                                double alMsta = alMstaIn - (alLen / 2);
+                                double alMsta = alMstaIn + (alLen / 2);
                                 Point2d alaPt = alh.GetPointAtStation(alMsta);
 
                                 elst.Add(new TypedValue((int)LispDataType.ListBegin));
@@ -442,7 +442,7 @@ namespace VellaVo.BCTools
 
                                 double alLen = als.Length;
                                 double alMstaIn = als.StartStation;
-                                double alMsta = alMstaIn - (alLen / 2);
+                                double alMsta = alMstaIn + (alLen / 2);
                                 Point2d alaPt = alh.GetPointAtStation(alMsta);
 
                                 elst.Add(new TypedValue((int)LispDataType.ListBegin));
@@ -485,7 +485,7 @@ namespace VellaVo.BCTools
 
                             double alLen = alc.Length;
                             double alMstaIn = alc.StartStation;
-                            double alMsta = alMstaIn - (alLen / 2);
+                            double alMsta = alMstaIn + (alLen / 2);
                             Point2d alaPt = alh.GetPointAtStation(alMsta);
 
                             elst.Add(new TypedValue((int)LispDataType.ListBegin));
@@ -505,7 +505,7 @@ namespace VellaVo.BCTools
 
                             double alLen = als.Length;
                             double alMstaIn = als.StartStation;
-                            double alMsta = alMstaIn - (alLen / 2);
+                            double alMsta = alMstaIn + (alLen / 2);
                             Point2d alaPt = alh.GetPointAtStation(alMsta);
 
                             elst.Add(new TypedValue((int)LispDataType.ListBegin));
