@@ -17,12 +17,12 @@ public class AlignmentTests
     const string Drawing = @"# line 100, quarter circle radius 50 to the left, spiral radius 50 to infinite, from station 1000
 AlignmentHorizontal 200 name=""Main Road"" station=1000.0 start=(0 0) direction=0.0
   elements=((""line"" 100.0) (""curve"" 78.53981633974483 50.0) (""spiral"" 40.0 50.0 0))
-AlignmentVertical 210 name=""Main Road FG"" horizontal=""200""
+AlignmentVertical 210 name=""Main Road FG"" horizontal=200
   pvis=((1000 100) (1050 101 ""parabola"" 40) (1150 99 ""arc"" 40) (1200 100))
-Alignment3d 220 vertical=""210""
-AlignmentViewVertical 230 horizontal=""200"" origin=(0 -100) base=95.0 height=100.0 vscale=10.0 hscale=1.0
+Alignment3d 220 vertical=210
+AlignmentViewVertical 230 horizontal=200 origin=(0 -100) base=95.0 height=100.0 vscale=10.0 hscale=1.0
 TinSurface 240 name=""Ground"" points=((-10 -10 90) (160 -10 90) (160 100 101) (-10 100 101))
-AlignmentVertical 250 name=""Main Road EG"" horizontal=""200"" surface=""240""
+AlignmentVertical 250 name=""Main Road EG"" horizontal=200 surface=240
 Polyline 260 points=((0 50) (30 90)) elevation=5.0
 ";
     static readonly double Quarter = 50 * Math.PI / 2;
