@@ -1,0 +1,51 @@
+// Stand-in of BricsCAD's Bricscad.Civil TIN surface constraints and enums, written from what the plug-ins call
+// (005_SandBox SMTinSurface), not from the maker's API.
+using System;
+using System.Collections.Generic;
+using Teigha.DatabaseServices;
+using Teigha.Geometry;
+
+namespace Bricscad.Civil
+{
+    /// <summary>Display flags of a TIN surface; SMTinSurface casts an int 0..31 to it.</summary>
+    [Flags]
+    public enum TinSurfaceStyle { None = 0, Points = 1, Triangles = 2, Boundary = 4, MajorContours = 8, MinorContours = 16 }
+
+    public enum TinBreaklineType { Standard = 0 }
+
+    public enum TinBoundaryType { Outer = 0, Void = 1, Hide = 2, DataClip = 3 }
+
+    public enum TinSurfaceIntersectType { HorizontalLineThrough3dPt = 0 }
+
+    /// <summary>A breakline or boundary taken from a curve entity (its vertices, a Polyline's elevation as Z).</summary>
+    public abstract class TinSurfaceConstraint
+    {
+        internal ObjectId SourceId;
+        internal double MidOrdinate;
+
+        public void SetData(ObjectId id, double midOrdinateDistance)
+        {
+            SourceId = id;
+            MidOrdinate = midOrdinateDistance;
+        }
+
+        /// <summary>The source entity's vertices; throws when there is no data or it is no polyline.</summary>
+        internal List<Point3d> Vertices()
+        {
+            if (SourceId.IsNull) throw new InvalidOperationException("eInvalidInput: constraint has no data");
+            return SurfaceGeometry.CurveVertices(SourceId);
+        }
+    }
+
+    public class TinSurfaceBreakline : TinSurfaceConstraint
+    {
+        public TinSurfaceBreakline(TinBreaklineType type) { Type = type; }
+        public TinBreaklineType Type { get; }
+    }
+
+    public class TinSurfaceBoundary : TinSurfaceConstraint
+    {
+        public TinSurfaceBoundary(TinBoundaryType type) { Type = type; }
+        public TinBoundaryType Type { get; }
+    }
+}
