@@ -13,7 +13,8 @@ namespace Bricscad.Civil
 
     public enum TinBreaklineType { Standard = 0 }
 
-    public enum TinBoundaryType { Outer = 0, Void = 1, Hide = 2, DataClip = 3 }
+    /// <summary>Same order as the engine's TinBoundaryKind: Outer and DataClip keep inside, Void and Hide cut out.</summary>
+    public enum TinBoundaryType { Outer, DataClip, Void, Hide }
 
     public enum TinSurfaceIntersectType { HorizontalLineThrough3dPt = 0 }
 
@@ -30,11 +31,15 @@ namespace Bricscad.Civil
         }
 
         /// <summary>The source entity's vertices; throws when there is no data or it is no polyline.</summary>
-        internal List<Point3d> Vertices()
+        internal Point3d[] Vertices()
         {
-            if (SourceId.IsNull) throw new InvalidOperationException("eInvalidInput: constraint has no data");
-            return SurfaceGeometry.CurveVertices(SourceId);
+            if (SourceId.IsNull) throw new InvalidOperationException("eInvalidInput: the constraint has no data");
+            return CurveVertices(SourceId);
         }
+
+        /// <summary>A polyline's vertices (a Polyline's elevation as Z); throws for anything else.</summary>
+        internal static Point3d[] CurveVertices(ObjectId id) =>
+            (id.Target as Curve)?.VertexPoints() ?? throw new InvalidOperationException("eInvalidInput: the entity is no polyline");
     }
 
     public class TinSurfaceBreakline : TinSurfaceConstraint
