@@ -16,7 +16,7 @@ namespace Bricscad.Civil
     /// <summary>Same order as the engine's TinBoundaryKind: Outer and DataClip keep inside, Void and Hide cut out.</summary>
     public enum TinBoundaryType { Outer, DataClip, Void, Hide }
 
-    public enum TinSurfaceIntersectType { HorizontalLineThrough3dPt = 0 }
+    public enum TinSurfaceIntersectType { HorizontalLineThrough3dPt = 1 }
 
     /// <summary>A breakline or boundary taken from a curve entity (its vertices, a Polyline's elevation as Z).</summary>
     public abstract class TinSurfaceConstraint

@@ -18,10 +18,19 @@ namespace Bricscad.Civil
         public string Name { get; set; } = "";
         public string Description { get; set; } = "";
         public TinSurfaceStyle Style { get; set; }
-        public double MajorContoursInterval { get; set; } = 5;
-        public double MinorContoursInterval { get; set; } = 1;
-        public ushort MajorContoursColor { get; set; } = 1;
-        public ushort MinorContoursColor { get; set; } = 8;
+        public double MajorContoursInterval { get; set; }
+        public double MinorContoursInterval { get; set; }
+        public ushort MajorContoursColor { get; set; }
+        public ushort MinorContoursColor { get; set; }
+
+        protected TinSurfaceStatic() { SetDatabaseDefaults(); }
+
+        /// <summary>Default display: boundary and contours, minor every 1 in colour 8, major every 5 in colour 1.</summary>
+        public void SetDatabaseDefaults()
+        {
+            Style = TinSurfaceStyle.Boundary | TinSurfaceStyle.MajorContours | TinSurfaceStyle.MinorContours;
+            MinorContoursInterval = 1; MinorContoursColor = 8; MajorContoursInterval = 5; MajorContoursColor = 1;
+        }
 
         /// <summary>The surface model the answers come from.</summary>
         internal abstract Tin Model { get; }
@@ -44,7 +53,7 @@ namespace Bricscad.Civil
             base.Load(f);
             Name = f.Str("name");
             Description = f.Str("description");
-            Style = (TinSurfaceStyle)f.Int("style");
+            Style = (TinSurfaceStyle)f.Int("style", 28);
             MajorContoursInterval = f.Num("majorInterval", 5);
             MinorContoursInterval = f.Num("minorInterval", 1);
             MajorContoursColor = (ushort)f.Int("majorColor", 1);
@@ -80,7 +89,7 @@ namespace Bricscad.Civil
             foreach (var c in constraints.ToList())
             {
                 var vertices = c.Vertices().Select(Xyz).ToList();
-                if (c is TinSurfaceBoundary b) tin.AddBoundary((TinBoundaryKind)b.Type, vertices);
+                if (c is TinSurfaceBoundary b) tin.AddBoundary((TinBoundaryKind)b.Type, vertices);   // same order
                 else tin.AddVertices(vertices);
             }
         }
@@ -91,7 +100,7 @@ namespace Bricscad.Civil
             tin = new Tin();
             foreach (var p in f.Points("points")) tin.AddPoint(p.X, p.Y, p.Z);
             foreach (List<object> b in f.List("boundaries"))
-                tin.AddBoundary((TinBoundaryKind)Enum.Parse(typeof(TinBoundaryType), (string)b[0], true),
+                tin.AddBoundary((TinBoundaryKind)Enum.Parse(typeof(TinBoundaryKind), (string)b[0], true),
                     b.Skip(1).Cast<List<object>>().Select(v => v.Select(Convert.ToDouble).ToArray()));
         }
 
@@ -99,7 +108,7 @@ namespace Bricscad.Civil
         {
             base.Save(f);
             f.Set("points", tin.Points);
-            f.Set("boundaries", tin.Boundaries.Select(b => new object[] { ((TinBoundaryType)b.Kind).ToString() }.Concat(b.Ring)));
+            f.Set("boundaries", tin.Boundaries.Select(b => new object[] { b.Kind.ToString() }.Concat(b.Ring.Select(p => p.Take(2)))));
         }
     }
 
