@@ -338,7 +338,7 @@ namespace VellaVo.BCTools
             }
             if (textArray1[2].TypeCode != 5016)
             {
-                string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
                 return null;
             }
@@ -552,19 +552,19 @@ namespace VellaVo.BCTools
             }
             if (textArray1[2].TypeCode != 5005)
             {
-                string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
+                string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
             if (textArray1[3].TypeCode != 5005)
             {
-                string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
+                string argType = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
             if (textArray1[4].TypeCode != 5005)
             {
-                string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
+                string argType = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
