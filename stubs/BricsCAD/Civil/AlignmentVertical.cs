@@ -119,7 +119,8 @@ namespace Bricscad.Civil
 
         // The elevation of the base surface at a point (throws where the surface has none).
         static double SurfaceElevation(DBObject surface, double x, double y) =>
-            throw new NotSupportedException("surface profiles need the TIN surface stand-in");
+            (surface as TinSurfaceStatic ?? throw new InvalidOperationException("the base surface is no TIN surface"))
+                .GetElevationAtPoint(new Point3d(x, y, 0));
 
         protected internal override void Load(DwgFiler f)
         {
