@@ -52,7 +52,7 @@ namespace VellaVo.ACADTools
             }
             else if (14 < argsArray.Length)
             {
-                ed.WriteMessage("\n; error: too few arguments ");
+                ed.WriteMessage("\n; error: too many arguments ");
                 return count;
             }
 
