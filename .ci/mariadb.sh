@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts MariaDB for the smGetAuthorization tests (no systemd needed): installs mariadb-server
 # when missing, starts it, loads db/authorization.sql and makes the tests' user. Idempotent.
-# Settings (the tests read the same variables): SM_DB_HOST, SM_DB_PORT, SM_DB_USER, SM_DB_PASSWORD.
+# The tests read SM_DB_HOST (default localhost), SM_DB_PORT, SM_DB_USER, SM_DB_PASSWORD; this script uses the last three.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 port=${SM_DB_PORT:-3306} user=${SM_DB_USER:-smtest} pass=${SM_DB_PASSWORD:-smtest}
