@@ -1,0 +1,176 @@
+// Stand-in for Civil 3D's surfaces (Autodesk.Civil.DatabaseServices), written from what the parts call
+// (002_CivilAPI), not from the maker's API. Elevations come from the shared TIN engine (stubs/Civil/Tin.cs).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using StandIn;
+
+namespace Autodesk.Civil
+{
+    public enum SurfaceBoundaryType
+    {
+        DataClip,
+    }
+}
+
+namespace Autodesk.Civil.DatabaseServices
+{
+    /// <summary>A Civil 3D surface. Drawing file keys: name, description, style (a SurfaceStyle handle).</summary>
+    public abstract class Surface : Entity
+    {
+        public string Name { get; set; } = "";
+        public string Description { get; set; } = "";
+        internal ObjectId StyleId { get; set; }
+
+        public abstract bool IsVolumeSurface { get; }
+
+        public SurfaceDefinitionBoundaries BoundariesDefinition { get { return new SurfaceDefinitionBoundaries(this); } }
+
+        /// <summary>Elevation at (x, y), or null where the surface has none.</summary>
+        internal abstract double? ElevationAt(double x, double y);
+
+        protected internal override void Load(DwgFiler f)
+        {
+            base.Load(f);
+            Name = f.Str("name", "");
+            Description = f.Str("description", "");
+            StyleId = f.Id("style");
+        }
+
+        protected internal override void Save(DwgFiler f)
+        {
+            base.Save(f);
+            f.Set("name", Name);
+            f.Set("description", Description);
+            f.Set("style", StyleId);
+        }
+    }
+
+    /// <summary>A TIN surface: its points, the contours added to it (their vertices become points) and its
+    /// boundaries. Drawing file keys: points=((x y z) ...), contours=(((x y z) ...) ...),
+    /// boundaries=(("DataClip" (x y) ...) ...).</summary>
+    public class TinSurface : Surface
+    {
+        internal readonly List<Point3d> Points = new List<Point3d>();
+        internal readonly List<Point3d[]> Contours = new List<Point3d[]>();
+        internal readonly List<KeyValuePair<SurfaceBoundaryType, Point3d[]>> Boundaries =
+            new List<KeyValuePair<SurfaceBoundaryType, Point3d[]>>();
+        private StandIn.Civil.Tin tin;
+
+        public override bool IsVolumeSurface { get { return false; } }
+
+        public SurfaceDefinitionContours ContoursDefinition { get { return new SurfaceDefinitionContours(this); } }
+
+        internal void Changed() { tin = null; }
+
+        internal override double? ElevationAt(double x, double y)
+        {
+            if (tin == null)
+                tin = CivilDb.BuildTin(Points.Concat(Contours.SelectMany(c => c)), Boundaries);
+            return CivilDb.Elevation(tin, x, y);
+        }
+
+        protected internal override void Load(DwgFiler f)
+        {
+            base.Load(f);
+            Points.Clear(); Contours.Clear(); Boundaries.Clear(); Changed();
+            Points.AddRange(f.Points("points") ?? new Point3d[0]);
+            foreach (object c in f.List("contours") ?? new List<object>())
+                Contours.Add(CivilDb.ToPoints(c));
+            foreach (object b in f.List("boundaries") ?? new List<object>())
+            {
+                var l = (List<object>)b;
+                var type = (SurfaceBoundaryType)Enum.Parse(typeof(SurfaceBoundaryType), (string)l[0], true);
+                Boundaries.Add(new KeyValuePair<SurfaceBoundaryType, Point3d[]>(type, CivilDb.ToPoints(l.Skip(1).ToList())));
+            }
+        }
+
+        protected internal override void Save(DwgFiler f)
+        {
+            base.Save(f);
+            f.Set("points", Points.ToList());
+            f.Set("contours", Contours.Select(c => c.ToList()).ToList());
+            f.Set("boundaries", Boundaries.Select(b =>
+                new List<object> { b.Key.ToString() }.Concat(b.Value.Cast<object>()).ToList()).ToList());
+        }
+    }
+
+    /// <summary>A TIN volume surface: the comparison surface's elevation minus the base surface's, where both
+    /// have one. Drawing file keys: base, comparison (surface handles).</summary>
+    public class TinVolumeSurface : Surface
+    {
+        internal ObjectId BaseId { get; set; }
+        internal ObjectId ComparisonId { get; set; }
+
+        public override bool IsVolumeSurface { get { return true; } }
+
+        /// <summary>Creates the volume surface in the working database and returns its id.</summary>
+        public static ObjectId Create(string surfaceName, ObjectId baseSurfaceId, ObjectId comparisonSurfaceId, ObjectId styleId)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            if (!(CivilDb.Open(db, baseSurfaceId) is Surface) || !(CivilDb.Open(db, comparisonSurfaceId) is Surface))
+                throw new ArgumentException("base and comparison must be surfaces");
+            if (!(CivilDb.Open(db, styleId) is SurfaceStyle))
+                throw new ArgumentException("not a surface style");
+            var s = new TinVolumeSurface { Name = surfaceName, BaseId = baseSurfaceId, ComparisonId = comparisonSurfaceId, StyleId = styleId };
+            return CivilDb.AddEntity(db, s);
+        }
+
+        internal override double? ElevationAt(double x, double y)
+        {
+            var b = CivilDb.Open(Database, BaseId) as Surface;
+            var c = CivilDb.Open(Database, ComparisonId) as Surface;
+            double? zb = b == null ? null : b.ElevationAt(x, y);
+            double? zc = c == null ? null : c.ElevationAt(x, y);
+            return zb.HasValue && zc.HasValue ? zc - zb : null;
+        }
+
+        protected internal override void Load(DwgFiler f)
+        {
+            base.Load(f);
+            BaseId = f.Id("base");
+            ComparisonId = f.Id("comparison");
+        }
+
+        protected internal override void Save(DwgFiler f)
+        {
+            base.Save(f);
+            f.Set("base", BaseId);
+            f.Set("comparison", ComparisonId);
+        }
+    }
+
+    public sealed class SurfaceDefinitionBoundaries
+    {
+        private readonly Surface surface;
+        internal SurfaceDefinitionBoundaries(Surface surface) { this.surface = surface; }
+
+        /// <summary>Adds each curve's vertices as a boundary of that type.</summary>
+        public void AddBoundaries(ObjectIdCollection boundaryEntities, double midOrdinateDistance,
+            SurfaceBoundaryType boundaryType, bool useNonDestructiveBreakline)
+        {
+            var tin = surface as TinSurface;
+            if (tin == null) throw new InvalidOperationException("boundaries apply to TIN surfaces");
+            foreach (ObjectId id in boundaryEntities)
+                tin.Boundaries.Add(new KeyValuePair<SurfaceBoundaryType, Point3d[]>(boundaryType, CivilDb.Vertices(surface.Database, id)));
+            tin.Changed();
+        }
+    }
+
+    public sealed class SurfaceDefinitionContours
+    {
+        private readonly TinSurface surface;
+        internal SurfaceDefinitionContours(TinSurface surface) { this.surface = surface; }
+
+        /// <summary>Adds each polyline's vertices, at its elevation, to the surface.</summary>
+        public void AddContours(ObjectIdCollection contourEntities, double midOrdinateDistance, double maximumDistance,
+            double weedingDistance, double weedingAngle)
+        {
+            foreach (ObjectId id in contourEntities)
+                surface.Contours.Add(CivilDb.Vertices(surface.Database, id));
+            surface.Changed();
+        }
+    }
+}
