@@ -28,8 +28,11 @@ namespace Autodesk.Civil.DatabaseServices
 
         public SurfaceDefinitionBoundaries BoundariesDefinition { get { return new SurfaceDefinitionBoundaries(this); } }
 
+        /// <summary>The surface's TIN model (stubs/Civil/Tin.cs).</summary>
+        internal abstract StandIn.Civil.Tin Tin { get; }
+
         /// <summary>Elevation at (x, y), or null where the surface has none.</summary>
-        internal abstract double? ElevationAt(double x, double y);
+        internal double? ElevationAt(double x, double y) { return Tin.ElevationAt(x, y); }
 
         protected internal override void Load(DwgFiler f)
         {
@@ -65,11 +68,17 @@ namespace Autodesk.Civil.DatabaseServices
 
         internal void Changed() { tin = null; }
 
-        internal override double? ElevationAt(double x, double y)
+        internal override StandIn.Civil.Tin Tin
         {
-            if (tin == null)
-                tin = CivilDb.BuildTin(Points.Concat(Contours.SelectMany(c => c)), Boundaries);
-            return CivilDb.Elevation(tin, x, y);
+            get
+            {
+                if (tin != null) return tin;
+                var t = new StandIn.Civil.Tin();
+                foreach (Point3d p in Points) t.AddPoint(p.X, p.Y, p.Z);
+                foreach (Point3d[] c in Contours) t.AddVertices(c.Select(CivilDb.Xyz));
+                foreach (var b in Boundaries) t.AddBoundary(StandIn.Civil.TinBoundaryKind.DataClip, b.Value.Select(CivilDb.Xyz));
+                return tin = t;
+            }
         }
 
         protected internal override void Load(DwgFiler f)
@@ -118,13 +127,15 @@ namespace Autodesk.Civil.DatabaseServices
             return CivilDb.AddEntity(db, s);
         }
 
-        internal override double? ElevationAt(double x, double y)
+        /// <summary>Built from the two surfaces as they are now (no cache).</summary>
+        internal override StandIn.Civil.Tin Tin
         {
-            var b = CivilDb.Open(Database, BaseId) as Surface;
-            var c = CivilDb.Open(Database, ComparisonId) as Surface;
-            double? zb = b == null ? null : b.ElevationAt(x, y);
-            double? zc = c == null ? null : c.ElevationAt(x, y);
-            return zb.HasValue && zc.HasValue ? zc - zb : null;
+            get
+            {
+                var b = (Surface)CivilDb.Open(Database, BaseId);
+                var c = (Surface)CivilDb.Open(Database, ComparisonId);
+                return StandIn.Civil.Tin.Volume(b.Tin, c.Tin);
+            }
         }
 
         protected internal override void Load(DwgFiler f)
