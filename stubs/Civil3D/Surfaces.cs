@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Autodesk.Civil.DatabaseServices.Styles;
 using StandIn;
 
 namespace Autodesk.Civil
@@ -85,10 +86,10 @@ namespace Autodesk.Civil.DatabaseServices
         {
             base.Load(f);
             Points.Clear(); Contours.Clear(); Boundaries.Clear(); Changed();
-            Points.AddRange(f.Points("points") ?? new Point3d[0]);
-            foreach (object c in f.List("contours") ?? new List<object>())
+            Points.AddRange(f.Points("points"));
+            foreach (object c in f.List("contours"))
                 Contours.Add(CivilDb.ToPoints(c));
-            foreach (object b in f.List("boundaries") ?? new List<object>())
+            foreach (object b in f.List("boundaries"))
             {
                 var l = (List<object>)b;
                 var type = (SurfaceBoundaryType)Enum.Parse(typeof(SurfaceBoundaryType), (string)l[0], true);
@@ -119,9 +120,9 @@ namespace Autodesk.Civil.DatabaseServices
         public static ObjectId Create(string surfaceName, ObjectId baseSurfaceId, ObjectId comparisonSurfaceId, ObjectId styleId)
         {
             Database db = HostApplicationServices.WorkingDatabase;
-            if (!(CivilDb.Open(db, baseSurfaceId) is Surface) || !(CivilDb.Open(db, comparisonSurfaceId) is Surface))
+            if (!(CivilDb.Open(baseSurfaceId) is Surface) || !(CivilDb.Open(comparisonSurfaceId) is Surface))
                 throw new ArgumentException("base and comparison must be surfaces");
-            if (!(CivilDb.Open(db, styleId) is SurfaceStyle))
+            if (!(CivilDb.Open(styleId) is SurfaceStyle))
                 throw new ArgumentException("not a surface style");
             var s = new TinVolumeSurface { Name = surfaceName, BaseId = baseSurfaceId, ComparisonId = comparisonSurfaceId, StyleId = styleId };
             return CivilDb.AddEntity(db, s);
@@ -132,9 +133,9 @@ namespace Autodesk.Civil.DatabaseServices
         {
             get
             {
-                var b = (Surface)CivilDb.Open(Database, BaseId);
-                var c = (Surface)CivilDb.Open(Database, ComparisonId);
-                return StandIn.Civil.Tin.Volume(b.Tin, c.Tin);
+                var b = CivilDb.Open(BaseId) as Surface;
+                var c = CivilDb.Open(ComparisonId) as Surface;
+                return StandIn.Civil.Tin.Volume(b?.Tin ?? new StandIn.Civil.Tin(), c?.Tin ?? new StandIn.Civil.Tin());
             }
         }
 
@@ -165,7 +166,7 @@ namespace Autodesk.Civil.DatabaseServices
             var tin = surface as TinSurface;
             if (tin == null) throw new InvalidOperationException("boundaries apply to TIN surfaces");
             foreach (ObjectId id in boundaryEntities)
-                tin.Boundaries.Add(new KeyValuePair<SurfaceBoundaryType, Point3d[]>(boundaryType, CivilDb.Vertices(surface.Database, id)));
+                tin.Boundaries.Add(new KeyValuePair<SurfaceBoundaryType, Point3d[]>(boundaryType, CivilDb.Vertices(id)));
             tin.Changed();
         }
     }
@@ -180,7 +181,7 @@ namespace Autodesk.Civil.DatabaseServices
             double weedingDistance, double weedingAngle)
         {
             foreach (ObjectId id in contourEntities)
-                surface.Contours.Add(CivilDb.Vertices(surface.Database, id));
+                surface.Contours.Add(CivilDb.Vertices(id));
             surface.Changed();
         }
     }
