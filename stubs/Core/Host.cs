@@ -139,7 +139,7 @@ namespace StandIn
 #if !BRICSCAD
         /// <summary>Loads Civil 3D's AeccUiMgd.dll from beside the host program, as Civil 3D does at start.</summary>
         public static void LoadCivil3D() =>
-            Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "AeccUiMgd.dll"));
+            Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(new Uri(typeof(Host).Assembly.CodeBase).LocalPath), "AeccUiMgd.dll"));
 #endif
 
         /// <summary>Standard output that knows whether it stands at the start of a line, so each result gets a line of its own.</summary>
