@@ -12,16 +12,16 @@ using Xunit;
 public class CivilSurfaceTests
 {
     const string Plugin = "CivilAPI.dll";
-    // FG is the plane z = 12 + 0.02 (x + y) over 0..100; EG is flat at 10; polylines 30 (a square), 31 and 32 (contours at 11).
+    // FG is the plane z = 12 + 0.02 (x + y) over 0..100; EG is flat at 10; polylines 60 (a square), 61 and 62 (contours at 11).
     const string Site = @"# two TIN surfaces, polylines and surface styles
-SurfaceStyle 10 name=""Standard""
-SurfaceStyle 11 name=""Contours 1m""
-TinSurface 20 name=""FG"" style=10 points=((0 0 12) (100 0 14) (100 100 16) (0 100 14))
-TinSurface 21 name=""EG"" style=11
+SurfaceStyle 40 name=""Standard""
+SurfaceStyle 41 name=""Contours 1m""
+TinSurface 50 name=""FG"" style=40 points=((0 0 12) (100 0 14) (100 100 16) (0 100 14))
+TinSurface 51 name=""EG"" style=41
   points=((0 0 10) (100 0 10) (100 100 10) (0 100 10))
-Polyline 30 elevation=0.0 closed=T points=((10 10) (60 10) (60 60) (10 60))
-Polyline 31 elevation=11.0 points=((20 80) (50 80) (80 80))
-Polyline 32 elevation=11.0 points=((20 20) (80 20))
+Polyline 60 elevation=0.0 closed=T points=((10 10) (60 10) (60 60) (10 60))
+Polyline 61 elevation=11.0 points=((20 80) (50 80) (80 80))
+Polyline 62 elevation=11.0 points=((20 20) (80 20))
 ";
     const string Volume = "(SMGetSurfTinVolume \"EG\" \"FG\" \"0\" \"VOL\" \"Vol1\" \"cut and fill\" \"Standard\")";
 
@@ -66,8 +66,8 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
 
     [Theory]
     [InlineData(Site, "Nope", "Setting style to Standard.")]
-    [InlineData("SurfaceStyle 10 name=\"Zebra\"\nSurfaceStyle 11 name=\"Border\"\nTinSurface 20 name=\"FG\" style=10 points=((0 0 1) (9 0 1) (0 9 1))\n"
-        + "TinSurface 21 name=\"EG\" style=10 points=((0 0 0) (9 0 0) (0 9 0))\n", "Standard", "Setting style to Border.")]
+    [InlineData("SurfaceStyle 40 name=\"Zebra\"\nSurfaceStyle 41 name=\"Border\"\nTinSurface 50 name=\"FG\" style=40 points=((0 0 1) (9 0 1) (0 9 1))\n"
+        + "TinSurface 51 name=\"EG\" style=40 points=((0 0 0) (9 0 0) (0 9 0))\n", "Standard", "Setting style to Border.")]
     public void TinVolumeStyleFallsBackToStandardElseTheFirst(string drawing, string style, string warning)
     {
         var s = Civil3D(drawing);
@@ -94,7 +94,7 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
     {
         var s = Civil3D();
         Assert.Equal(10.0, Z(s.Host.Database, "EG", 80, 80));
-        Assert.Equal("T", s.Eval("(SMAddSurfBoundary \"EG\" \"30\")"));
+        Assert.Equal("T", s.Eval("(SMAddSurfBoundary \"EG\" \"60\")"));
         s = Reopen(s);
         Assert.Equal(10.0, Z(s.Host.Database, "EG", 30, 30));
         Assert.Null(Z(s.Host.Database, "EG", 80, 80));
@@ -102,10 +102,10 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
     }
 
     [Theory]
-    [InlineData("(SMAddSurfBoundary \"XX\" \"30\")", "Error: Surface not found.")]
+    [InlineData("(SMAddSurfBoundary \"XX\" \"60\")", "Error: Surface not found.")]
     [InlineData("(SMAddSurfBoundary \"EG\")", "error too few arguments")]
     [InlineData("(SMAddSurfBoundary)", "error too few arguments")]
-    [InlineData("(SMAddSurfBoundary \"EG\" \"30\" \"31\")", "error too many arguments")]
+    [InlineData("(SMAddSurfBoundary \"EG\" \"60\" \"61\")", "error too many arguments")]
     [InlineData("(SMAddSurfBoundary \"EG\" 30)", "Invalid argument.")]
     public void BoundaryErrorsReturnNil(string call, string error)
     {
@@ -120,7 +120,7 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
     {
         var s = Civil3D();
         Assert.Equal(14.6, Z(s.Host.Database, "FG", 50, 80).Value, 9);
-        Assert.Equal("T", s.Eval("(SMAddSurfContours \"FG\" '(\"31\" \"32\"))"));
+        Assert.Equal("T", s.Eval("(SMAddSurfContours \"FG\" '(\"61\" \"62\"))"));
         s = Reopen(s);
         Database db = s.Host.Database;
         Assert.Equal(11.0, Z(db, "FG", 50, 80).Value, 9);
@@ -129,9 +129,9 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
     }
 
     [Theory]
-    [InlineData("(SMAddSurfContours \"XX\" '(\"31\" \"32\"))", "Error: Surface not found.")]
-    [InlineData("(SMAddSurfContours \"FG\" \"31\" \"32\" \"30\")", "Invalid 2nd argument. not a handle list.")]
-    [InlineData("(SMAddSurfContours \"FG\" '(\"31\" 32))", "Invalid handle.")]
+    [InlineData("(SMAddSurfContours \"XX\" '(\"61\" \"62\"))", "Error: Surface not found.")]
+    [InlineData("(SMAddSurfContours \"FG\" \"61\" \"62\" \"60\")", "Invalid 2nd argument. not a handle list.")]
+    [InlineData("(SMAddSurfContours \"FG\" '(\"61\" 62))", "Invalid handle.")]
     [InlineData("(SMAddSurfContours \"FG\")", "error too few arguments")]
     public void ContourErrorsReturnNil(string call, string error)
     {
@@ -144,19 +144,19 @@ Polyline 32 elevation=11.0 points=((20 20) (80 20))
     [Fact]
     public void PublicCallsAnswerFromTheDrawing()
     {
-        Civil3D(Site + "TinVolumeSurface 40 name=\"Cut\" base=21 comparison=20 style=11\n");
+        Civil3D(Site + "TinVolumeSurface 70 name=\"Cut\" base=51 comparison=50 style=41\n");
         Assert.True(C3DSurface.Exist("EG"));
         Assert.False(C3DSurface.Exist("Cut"));
         Assert.True(new C3DSurface().ExistVol("Cut"));
         Assert.False(new C3DSurface().ExistVol("EG"));
         Assert.True(C3DSurface.ExistSty("Contours 1m"));
         Assert.False(C3DSurface.ExistSty("Nope"));
-        Assert.Equal("21", C3DSurface.GetSurfaceId("EG").Handle.ToString());
+        Assert.Equal("51", C3DSurface.GetSurfaceId("EG").Handle.ToString());
         Assert.True(C3DSurface.GetSurfaceId("XX").IsNull);
         Assert.Equal(new[] { "EG", "FG" }, C3DSurface.GetSurfaceLst());
         Assert.Equal(new[] { "Cut" }, C3DSurface.GetSurfacaeLstVol());
         Assert.Equal(new[] { "Contours 1m", "Standard" }, C3DSurface.GetSurfStyLst());
-        Assert.Equal("11", SurfaceStyleManager.GetStyleId("Contours 1m").Handle.ToString());
+        Assert.Equal("41", SurfaceStyleManager.GetStyleId("Contours 1m").Handle.ToString());
         Assert.Equal(ObjectId.Null, SurfaceStyleManager.GetStyleId("Nope"));
     }
 
