@@ -81,12 +81,23 @@ Polyline 62 elevation=11.0 points=((20 20) (80 20))
     [InlineData("(SMGetSurfTinVolume \"EG\" \"FG\" \"0\" \"VOL\" \"V\" \"d\")", "error too few arguments")]
     [InlineData("(SMGetSurfTinVolume)", "error too few arguments")]
     [InlineData("(SMGetSurfTinVolume \"EG\" \"FG\" \"0\" \"VOL\" \"V\" \"d\" 5)", "Invalid argument. All arguments at strings.")]
-    public void TinVolumeErrorsReturnNil(string call, string error)
+    [InlineData("(SMAddSurfBoundary \"XX\" \"60\")", "Error: Surface not found.")]
+    [InlineData("(SMAddSurfBoundary \"EG\")", "error too few arguments")]
+    [InlineData("(SMAddSurfBoundary)", "error too few arguments")]
+    [InlineData("(SMAddSurfBoundary \"EG\" \"60\" \"61\")", "error too many arguments")]
+    [InlineData("(SMAddSurfBoundary \"EG\" 30)", "Invalid argument.")]
+    [InlineData("(SMAddSurfContours \"XX\" '(\"61\" \"62\"))", "Error: Surface not found.")]
+    [InlineData("(SMAddSurfContours \"FG\" \"61\" \"62\" \"60\")", "Invalid 2nd argument. not a handle list.")]
+    [InlineData("(SMAddSurfContours \"FG\" '(\"61\" 62))", "Invalid handle.")]
+    [InlineData("(SMAddSurfContours \"FG\")", "error too few arguments")]
+    public void ErrorsPrintTheirMessageAndReturnNil(string call, string error)
     {
         var s = Civil3D();
         Assert.Equal("nil", s.Eval(call));
         Assert.Contains(error, s.Output);
         Assert.Empty(C3DSurface.GetSurfacaeLstVol());
+        Assert.Equal(10.0, Z(s.Host.Database, "EG", 80, 80));
+        Assert.Equal(14.6, Z(s.Host.Database, "FG", 50, 80).Value, 9);
     }
 
     [Fact]
@@ -101,20 +112,6 @@ Polyline 62 elevation=11.0 points=((20 20) (80 20))
         Assert.Equal(14.0, Z(s.Host.Database, "FG", 50, 50).Value, 9);
     }
 
-    [Theory]
-    [InlineData("(SMAddSurfBoundary \"XX\" \"60\")", "Error: Surface not found.")]
-    [InlineData("(SMAddSurfBoundary \"EG\")", "error too few arguments")]
-    [InlineData("(SMAddSurfBoundary)", "error too few arguments")]
-    [InlineData("(SMAddSurfBoundary \"EG\" \"60\" \"61\")", "error too many arguments")]
-    [InlineData("(SMAddSurfBoundary \"EG\" 30)", "Invalid argument.")]
-    public void BoundaryErrorsReturnNil(string call, string error)
-    {
-        var s = Civil3D();
-        Assert.Equal("nil", s.Eval(call));
-        Assert.Contains(error, s.Output);
-        Assert.Equal(10.0, Z(s.Host.Database, "EG", 80, 80));
-    }
-
     [Fact]
     public void ContoursBecomeSurfacePoints()
     {
@@ -126,19 +123,6 @@ Polyline 62 elevation=11.0 points=((20 20) (80 20))
         Assert.Equal(11.0, Z(db, "FG", 50, 80).Value, 9);
         Assert.Equal(11.0, Z(db, "FG", 80, 20).Value, 9);
         Assert.Equal("Contours of HEC-RAS data by LorreZo for Ploodplain", Read(db, "FG", f => f.Description));
-    }
-
-    [Theory]
-    [InlineData("(SMAddSurfContours \"XX\" '(\"61\" \"62\"))", "Error: Surface not found.")]
-    [InlineData("(SMAddSurfContours \"FG\" \"61\" \"62\" \"60\")", "Invalid 2nd argument. not a handle list.")]
-    [InlineData("(SMAddSurfContours \"FG\" '(\"61\" 62))", "Invalid handle.")]
-    [InlineData("(SMAddSurfContours \"FG\")", "error too few arguments")]
-    public void ContourErrorsReturnNil(string call, string error)
-    {
-        var s = Civil3D();
-        Assert.Equal("nil", s.Eval(call));
-        Assert.Contains(error, s.Output);
-        Assert.Equal(14.6, Z(s.Host.Database, "FG", 50, 80).Value, 9);
     }
 
     [Fact]
