@@ -77,7 +77,8 @@ namespace Autodesk.Civil.DatabaseServices
                 var t = new StandIn.Civil.Tin();
                 foreach (Point3d p in Points) t.AddPoint(p.X, p.Y, p.Z);
                 foreach (Point3d[] c in Contours) t.AddVertices(c.Select(CivilDb.Xyz));
-                foreach (var b in Boundaries) t.AddBoundary(StandIn.Civil.TinBoundaryKind.DataClip, b.Value.Select(CivilDb.Xyz));
+                foreach (var b in Boundaries)
+                    t.AddBoundary((StandIn.Civil.TinBoundaryKind)Enum.Parse(typeof(StandIn.Civil.TinBoundaryKind), b.Key.ToString()), b.Value.Select(CivilDb.Xyz));
                 return tin = t;
             }
         }
