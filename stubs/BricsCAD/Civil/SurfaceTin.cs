@@ -141,7 +141,7 @@ namespace Bricscad.Civil
         {
             base.Load(f);
             baseId = f.Id("base");
-            compareId = f.Id("compare");
+            compareId = f.Id("comparison");
             boundary = f.Points("boundary");
         }
 
@@ -149,7 +149,7 @@ namespace Bricscad.Civil
         {
             base.Save(f);
             f.Set("base", baseId);
-            f.Set("compare", compareId);
+            f.Set("comparison", compareId);
             f.Set("boundary", boundary);
         }
     }
