@@ -97,18 +97,13 @@ namespace Bricscad.Civil
         protected internal override void Load(DwgFiler f)
         {
             base.Load(f);
-            tin = new Tin();
-            foreach (var p in f.Points("points")) tin.AddPoint(p.X, p.Y, p.Z);
-            foreach (List<object> b in f.List("boundaries"))
-                tin.AddBoundary((TinBoundaryKind)Enum.Parse(typeof(TinBoundaryKind), (string)b[0], true),
-                    b.Skip(1).Cast<List<object>>().Select(v => v.Select(Convert.ToDouble).ToArray()));
+            tin = TinFiling.Load(f);
         }
 
         protected internal override void Save(DwgFiler f)
         {
             base.Save(f);
-            f.Set("points", tin.Points);
-            f.Set("boundaries", tin.Boundaries.Select(b => new object[] { b.Kind.ToString() }.Concat(b.Ring.Select(p => p.Take(2)))));
+            TinFiling.Save(f, tin);
         }
     }
 
@@ -163,10 +158,9 @@ namespace Bricscad.Civil
         protected internal override void Load(DwgFiler f)
         {
             base.Load(f);
-            tin = new Tin();
-            foreach (var p in f.Points("points")) tin.AddPoint(p.X, p.Y, p.Z);
+            tin = TinFiling.Load(f);
         }
 
-        protected internal override void Save(DwgFiler f) { base.Save(f); f.Set("points", tin.Points); }
+        protected internal override void Save(DwgFiler f) { base.Save(f); TinFiling.Save(f, tin); }
     }
 }

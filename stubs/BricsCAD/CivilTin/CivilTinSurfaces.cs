@@ -99,11 +99,7 @@ namespace Bricscad.CivilTin
             Style = (TinSurfaceStyle)f.Int("style", 28);
             MinorContoursInterval = f.Num("minorInterval", 1); MinorContoursColor = (ushort)f.Int("minorColor", 8);
             MajorContoursInterval = f.Num("majorInterval", 5); MajorContoursColor = (ushort)f.Int("majorColor", 1);
-            Own = new Tin();
-            foreach (Point3d p in f.Points("points")) Own.AddPoint(p.X, p.Y, p.Z);
-            foreach (List<object> b in f.List("boundaries"))
-                Own.AddBoundary((TinBoundaryKind)Enum.Parse(typeof(TinBoundaryKind), (string)b[0], true),
-                    b.Skip(1).Cast<List<object>>().Select(v => v.Select(Convert.ToDouble).ToArray()));
+            Own = TinFiling.Load(f);
         }
 
         protected internal override void Save(DwgFiler f)
@@ -112,8 +108,7 @@ namespace Bricscad.CivilTin
             f.Set("name", Name); f.Set("description", Description); f.Set("style", (int)Style);
             f.Set("minorInterval", MinorContoursInterval); f.Set("minorColor", (int)MinorContoursColor);
             f.Set("majorInterval", MajorContoursInterval); f.Set("majorColor", (int)MajorContoursColor);
-            if (Own.Points.Count > 0) f.Set("points", Own.Points);
-            if (Own.Boundaries.Count > 0) f.Set("boundaries", Own.Boundaries.Select(b => new object[] { b.Kind.ToString() }.Concat(b.Ring.Select(p => p.Take(2)))));
+            TinFiling.Save(f, Own);
         }
     }
 
