@@ -22,13 +22,10 @@ namespace Bricscad.Civil
     public abstract class TinSurfaceConstraint
     {
         internal ObjectId SourceId;
-        internal double MidOrdinate;
 
-        public void SetData(ObjectId id, double midOrdinateDistance)
-        {
-            SourceId = id;
-            MidOrdinate = midOrdinateDistance;
-        }
+        /// <summary>Takes the curve; the stand-in's polylines have straight segments only, so the mid-ordinate
+        /// distance (for arcs) is not used.</summary>
+        public void SetData(ObjectId id, double midOrdinateDistance) => SourceId = id;
 
         /// <summary>The source entity's vertices; throws when there is no data or it is no polyline.</summary>
         internal Point3d[] Vertices()
