@@ -77,12 +77,11 @@ namespace Bricscad.Civil
         public ulong FirstHAElementId => Geometry.Elements.Count == 0 ? 0UL : 1UL;
         public ulong LastHAElementId => (ulong)Geometry.Elements.Count;
 
-        public AlignmentHorizontalElement get_HAElement(ulong id)
+        public AlignmentHorizontalElement get_HAElement(ulong id) =>
+            AlignmentElements.Get(Geometry.Elements, id, "alignment element", Element);
+
+        static AlignmentHorizontalElement Element(HElement e, ulong next)
         {
-            var els = Geometry.Elements;
-            if (id < 1 || id > (ulong)els.Count) throw new ArgumentOutOfRangeException(nameof(id), "no alignment element " + id);
-            HElement e = els[(int)id - 1];
-            ulong next = id == (ulong)els.Count ? 0 : id + 1;
             switch (e.Kind)
             {
                 case HKind.Curve: return new AlignmentHorizontalCurve(e, next);
@@ -144,7 +143,7 @@ namespace Bricscad.Civil
             x0 = start != null && start.Count > 0 ? Convert.ToDouble(start[0]) : 0;
             y0 = start != null && start.Count > 1 ? Convert.ToDouble(start[1]) : 0;
             direction = f.Num("direction", 0);
-            elements = (f.List("elements") ?? new List<object>()).Select(e => ((IEnumerable<object>)e).Select(v => v is LispSymbol s ? s.Name : v).ToList()).ToList();
+            elements = AlignmentElements.Rows(f, "elements");
             geometry = null;
         }
 

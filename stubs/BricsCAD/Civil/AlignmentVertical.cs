@@ -88,12 +88,11 @@ namespace Bricscad.Civil
         public ulong FirstVAElementId => Profile.Elements.Count == 0 ? 0UL : 1UL;
         public ulong LastVAElementId => (ulong)Profile.Elements.Count;
 
-        public AlignmentVerticalElement get_VAElement(ulong id)
+        public AlignmentVerticalElement get_VAElement(ulong id) =>
+            AlignmentElements.Get(Profile.Elements, id, "vertical alignment element", Element);
+
+        static AlignmentVerticalElement Element(VElement e, ulong next)
         {
-            var els = Profile.Elements;
-            if (id < 1 || id > (ulong)els.Count) throw new ArgumentOutOfRangeException(nameof(id), "no vertical alignment element " + id);
-            VElement e = els[(int)id - 1];
-            ulong next = id == (ulong)els.Count ? 0 : id + 1;
             switch (e.Kind)
             {
                 case VKind.Parabola: return new AlignmentVerticalParabola(e, next);
@@ -128,7 +127,7 @@ namespace Bricscad.Civil
             Name = f.Str("name", "");
             BaseHorizontalAlignment = f.Id("horizontal");
             BaseSurface = f.Id("surface");
-            pvis = (f.List("pvis") ?? new List<object>()).Select(e => ((IEnumerable<object>)e).Select(v => v is LispSymbol s ? s.Name : v).ToList()).ToList();
+            pvis = AlignmentElements.Rows(f, "pvis");
             profile = null;
         }
 

@@ -32,30 +32,8 @@ namespace Bricscad.CivilTin
 
     /// <summary>What the three surface kinds share: name, description, display style, contour settings, and the
     /// computed surface (elevations, drape, line intersections).</summary>
-    public abstract class CivilTinSurfaceBase : Entity
+    public abstract class CivilTinSurfaceBase : TinSurfaceEntity<TinSurfaceStyle>
     {
-        /// <summary>This surface's own points and boundaries (a volume surface has boundaries only).</summary>
-        internal Tin Own = new Tin();
-        public string Name { get; set; } = "";
-        public string Description { get; set; } = "";
-        public TinSurfaceStyle Style { get; set; }
-        public double MinorContoursInterval { get; set; }
-        public ushort MinorContoursColor { get; set; }
-        public double MajorContoursInterval { get; set; }
-        public ushort MajorContoursColor { get; set; }
-
-        protected CivilTinSurfaceBase() { SetDatabaseDefaults(); }
-
-        /// <summary>Default display: boundary and contours, minor every 1 in colour 8, major every 5 in colour 1.</summary>
-        public void SetDatabaseDefaults()
-        {
-            Style = TinSurfaceStyle.Boundary | TinSurfaceStyle.MajorContours | TinSurfaceStyle.MinorContours;
-            MinorContoursInterval = 1; MinorContoursColor = 8; MajorContoursInterval = 5; MajorContoursColor = 1;
-        }
-
-        /// <summary>The surface that the queries read.</summary>
-        internal virtual Tin Model => Own;
-
         /// <summary>The elevation at the point in plan; throws when it is not on the surface.</summary>
         public double ElevationAtPoint(Point3d p) =>
             Model.ElevationAt(p.X, p.Y) ?? throw new InvalidOperationException("eInvalidInput: the point is not on the surface");
@@ -85,31 +63,6 @@ namespace Bricscad.CivilTin
         static TinBoundaryKind Kind(TinBoundaryType t) =>
             t == TinBoundaryType.Outer ? TinBoundaryKind.Outer : t == TinBoundaryType.DataClip ? TinBoundaryKind.DataClip
             : t == TinBoundaryType.Void ? TinBoundaryKind.Void : TinBoundaryKind.Hide;
-
-        static double[] Xyz(Point3d p) => new[] { p.X, p.Y, p.Z };
-        static Point3dCollection Collection(IEnumerable<double[]> pts) =>
-            new Point3dCollection(pts.Select(p => new Point3d(p[0], p[1], p.Length > 2 ? p[2] : 0)).ToArray());
-
-        /// <summary>Drawing file: name, description, style, minor/major interval and colour, points ((x y z) ...),
-        /// boundaries (("Outer" (x y) ...) ...).</summary>
-        protected internal override void Load(DwgFiler f)
-        {
-            base.Load(f);
-            Name = f.Str("name"); Description = f.Str("description");
-            Style = (TinSurfaceStyle)f.Int("style", 28);
-            MinorContoursInterval = f.Num("minorInterval", 1); MinorContoursColor = (ushort)f.Int("minorColor", 8);
-            MajorContoursInterval = f.Num("majorInterval", 5); MajorContoursColor = (ushort)f.Int("majorColor", 1);
-            Own = TinFiling.Load(f);
-        }
-
-        protected internal override void Save(DwgFiler f)
-        {
-            base.Save(f);
-            f.Set("name", Name); f.Set("description", Description); f.Set("style", (int)Style);
-            f.Set("minorInterval", MinorContoursInterval); f.Set("minorColor", (int)MinorContoursColor);
-            f.Set("majorInterval", MajorContoursInterval); f.Set("majorColor", (int)MajorContoursColor);
-            TinFiling.Save(f, Own);
-        }
     }
 
     /// <summary>A TIN surface from points and boundaries.</summary>
