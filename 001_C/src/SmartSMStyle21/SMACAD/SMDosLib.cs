@@ -2200,8 +2200,6 @@ namespace VellaVo.ACADTools
                 msgButtons = MessageBoxButtons.YesNoCancel;
             }
 
-            MessageBoxManager.Register();
-
             // Icon arg...
             if (trT[j].TypeCode != (short)(LispDataType.Int16))
             {
@@ -2279,6 +2277,7 @@ namespace VellaVo.ACADTools
 
             }
 
+            MessageBoxManager.Register();
             if (!blExButtons)
             {
                 result = MessageBox.Show(strMessage, strTitle, msgButtons, msgIcon);

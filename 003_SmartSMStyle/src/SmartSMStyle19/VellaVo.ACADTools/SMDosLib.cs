@@ -126,8 +126,6 @@ namespace VellaVo.ACADTools {
                 buttonsMessageBox = MessageBoxButtons.YesNoCancel;
             }
 
-            MessageBoxManager.Register();
-
             if (arguments[i].TypeCode != (short)LispDataType.Int16) {
                 string dumpText = Convert.ToString(((TypedValue)resArray.GetValue(i)).Value);
                 ed.WriteMessage("\n; error: bad argument type: fixnump " + dumpText + " ");
@@ -178,6 +176,7 @@ namespace VellaVo.ACADTools {
                 ignoreDefaultButton = true;
             }
 
+            MessageBoxManager.Register();
             if (!ignoreDefaultButton) {
                 msgbResponse = MessageBox.Show(msg, title, buttonsMessageBox, iconMessageBox);
             } else {
