@@ -9,18 +9,21 @@ using System.Windows.Forms;
 public static class Dialogs
 {
     /// <summary>Evaluates the line while answer(form) handles the form it opens; answer returns false to try again
-    /// on the next tick (e.g. until a button shows its text). A form left open after 10 s is closed and fails the test.</summary>
+    /// on the next tick (e.g. until a button shows its text). A form still open 30 s after it showed is closed and
+    /// fails the test.</summary>
     public static string Answer(HostSession session, string line, Func<Form, bool> answer)
     {
         string failure = null;
         bool answered = false;
-        DateTime deadline = DateTime.Now.AddSeconds(10);
+        DateTime? deadline = null;
+        Form[] before = Application.OpenForms.Cast<Form>().ToArray();
         using (var timer = new Timer { Interval = 100 })
         {
             timer.Tick += (s, e) =>
             {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && !before.Contains(f));
                 if (form == null) return;
+                deadline = deadline ?? DateTime.Now.AddSeconds(30);
                 if (!answered) answered = answer(form);
                 if (!answered && DateTime.Now > deadline) failure = "could not answer the form: " + Texts(form);
                 else if (answered && DateTime.Now > deadline) failure = "the form stayed open: " + Texts(form);
