@@ -3,7 +3,9 @@
 // modal loop, finds the open form and clicks its button or fills its field.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 public static class Dialogs
@@ -17,7 +19,7 @@ public static class Dialogs
         bool answered = false;
         DateTime? deadline = null;
         Form[] before = Application.OpenForms.Cast<Form>().ToArray();
-        using (var timer = new Timer { Interval = 100 })
+        using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
         {
             timer.Tick += (s, e) =>
             {
@@ -30,9 +32,25 @@ public static class Dialogs
                 if (failure != null) form.Close();
             };
             timer.Start();
-            string result = session.Eval(line);
+            string held = HoldTheDisplay();
+            string result;
+            try { result = session.Eval(line); }
+            finally { File.Delete(held); }
             if (failure != null) throw new InvalidOperationException(failure);
             return result;
+        }
+    }
+
+    // Both test projects run at once on one display, and Mono's file dialog rewrites ~/.recently-used when a file is
+    // chosen: one dialog at a time across the processes, held by a lock file that only one of them can create.
+    static string HoldTheDisplay()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "smartsmstyle-dialog.lock");
+        if (File.Exists(path) && File.GetLastWriteTime(path) < DateTime.Now.AddMinutes(-2)) File.Delete(path); // left by a killed run
+        for (DateTime end = DateTime.Now.AddSeconds(60); ; Thread.Sleep(50))
+        {
+            try { new FileStream(path, FileMode.CreateNew).Dispose(); return path; }
+            catch (IOException) when (DateTime.Now < end) { }
         }
     }
 
