@@ -25,7 +25,7 @@ namespace Bricscad.EditorInput
             Database db = Document.Database;
             double aperture = db.SysVars.TryGetValue("APERTURE", out object ap) ? Convert.ToDouble(ap) : 10;
             double best = double.MaxValue; Point3d a = input, b = input; double t = 0;
-            foreach (Curve c in db.objects.Values.OfType<Curve>().Where(o => !o.IsErased && (o is Polyline || o is Polyline2d || o is Polyline3d)))
+            foreach (Curve c in db.objects.Values.OfType<Curve>().Where(o => o is Polyline || o is Polyline2d || o is Polyline3d))
             {
                 Point3d[] v = c.VertexPoints();
                 bool closed = c is Polyline p ? p.Closed : c is Polyline2d p2 ? p2.Closed : ((Polyline3d)c).Closed;

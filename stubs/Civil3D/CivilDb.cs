@@ -14,12 +14,12 @@ namespace Autodesk.Civil
 {
     internal static class CivilDb
     {
-        /// <summary>The database's objects that are not erased, in handle order.</summary>
+        /// <summary>The database's objects in handle order.</summary>
         internal static List<DBObject> Objects(Database db) =>
-            db.objects.Values.Where(o => !o.IsErased).OrderBy(o => o.handle).ToList();
+            db.objects.Values.OrderBy(o => o.handle).ToList();
 
-        /// <summary>The object an id names (null for a null id, an unknown handle or an erased object).</summary>
-        internal static DBObject Open(ObjectId id) => id.Target is DBObject o && !o.IsErased ? o : null;
+        /// <summary>The object an id names (null for a null id or an unknown handle).</summary>
+        internal static DBObject Open(ObjectId id) => id.Target;
 
         /// <summary>Appends a new entity to model space; an open transaction's Abort drops it again.</summary>
         internal static ObjectId AddEntity(Database db, Entity entity) => db.ModelSpace.AppendEntity(entity);

@@ -57,7 +57,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal Document(Database db, TextWriter output) { Database = db; Editor = new Editor(this, output); }
         public Database Database { get; }
         public Editor Editor { get; }
-        public string Name => Database.Filename;
     }
 }
 

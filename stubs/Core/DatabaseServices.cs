@@ -45,7 +45,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => new Handle(handle);
         public bool IsNull => Database == null || handle == 0;
         public bool IsValid => !IsNull && Database.Find(handle) != null;
-        public bool IsErased => IsValid && Database.Find(handle).IsErased;
         internal DBObject Target => IsNull ? null : Database.Find(handle);
         public DBObject GetObject(OpenMode mode) => Database.TransactionManager.TopTransaction.GetObject(this, mode);
         public static bool operator ==(ObjectId a, ObjectId b) => a.Equals(b);
@@ -69,10 +68,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Id => ObjectId;
         public Handle Handle => new Handle(handle);
         public ObjectId OwnerId { get; internal set; }
-        public bool IsErased { get; internal set; }
         public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
-        public void Erase() { IsErased = true; }
         public void Dispose() { }
 
         /// <summary>Reads this object's properties from the drawing file (or a transaction's snapshot).</summary>
@@ -256,7 +252,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return id;
         }
         SymbolTableRecord Find(string name) =>
-            records.Select(id => id.Target as SymbolTableRecord).FirstOrDefault(r => r != null && !r.IsErased && string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
+            records.Select(id => id.Target as SymbolTableRecord).FirstOrDefault(r => r != null && string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
         public IEnumerator<ObjectId> GetEnumerator() => records.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         internal override object SaveOwned() => records.ToList();
@@ -305,7 +301,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!entities.Contains(id)) entities.Add(id);
             return id;
         }
-        public IEnumerator<ObjectId> GetEnumerator() => entities.Where(id => !id.IsErased).GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => entities.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         internal override object SaveOwned() => entities.ToList();
         internal override void LoadOwned(object owned) => entities = ((List<ObjectId>)owned).ToList();
@@ -347,7 +343,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId NamedObjectsDictionaryId => new ObjectId(this, 0xC);
         internal BlockTableRecord ModelSpace => (BlockTableRecord)Find(0x1F);
         public ObjectId Textstyle { get; set; }
-        public string Filename { get; internal set; } = "";
 
         internal DBObject Find(long handle) => objects.TryGetValue(handle, out DBObject o) ? o : null;
 
@@ -371,7 +366,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)
         {
             DrawingFile.Read(this, fileName);
-            Filename = fileName;
         }
 
         public void CloseInput(bool closeFile) { }
@@ -379,7 +373,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SaveAs(string fileName, DwgVersion version)
         {
             DrawingFile.Write(this, fileName);
-            Filename = fileName;
         }
 
         public void Dispose() { }
@@ -397,7 +390,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return t;
         }
         public Transaction TopTransaction => stack.LastOrDefault();
-        public int NumberOfActiveTransactions => stack.Count;
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) => TopTransaction.AddNewlyCreatedDBObject(obj, add);
     }
 
@@ -408,7 +400,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class Transaction : IDisposable
     {
         readonly Database db;
-        readonly Dictionary<long, Tuple<DBObject, DwgFiler, object, bool>> snapshot;
+        readonly Dictionary<long, Tuple<DBObject, DwgFiler, object>> snapshot;
         readonly long nextHandle;
         readonly ObjectId textstyle;
         bool done;
@@ -422,20 +414,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 var f = new DwgFiler(db);
                 o.Value.Save(f);
-                return Tuple.Create(o.Value, f, o.Value.SaveOwned(), o.Value.IsErased);
+                return Tuple.Create(o.Value, f, o.Value.SaveOwned());
             });
         }
 
         public TransactionManager TransactionManager => db.TransactionManager;
 
-        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
-        {
-            DBObject obj = id.Target;
-            if (obj == null) throw new InvalidOperationException(id.IsNull ? "eNullObjectId" : "eUnknownHandle");
-            if (obj.IsErased && !openErased) throw new InvalidOperationException("eWasErased");
-            return obj;
-        }
+        public DBObject GetObject(ObjectId id, OpenMode mode) =>
+            id.Target ?? throw new InvalidOperationException(id.IsNull ? "eNullObjectId" : "eUnknownHandle");
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (add) db.Add(obj); }
 
@@ -452,7 +438,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 db.objects[s.Key] = obj;
                 obj.Load(s.Value.Item2);
                 obj.LoadOwned(s.Value.Item3);
-                obj.IsErased = s.Value.Item4;
             }
             db.nextHandle = nextHandle;
             db.Textstyle = textstyle;

@@ -197,7 +197,7 @@ namespace StandIn
             foreach (var v in db.SysVars) sb.Append("sysvar ").Append(v.Key).Append(' ').Append(Lisp.Print(v.Value)).Append('\n');
             foreach (DBObject obj in db.objects.Values.OrderBy(o => o.handle))
             {
-                if (obj.IsErased || obj is SymbolTable || obj.ObjectId == db.NamedObjectsDictionaryId || obj == db.ModelSpace) continue;
+                if (obj is SymbolTable || obj.ObjectId == db.NamedObjectsDictionaryId || obj == db.ModelSpace) continue;
                 var f = new DwgFiler(db);
                 if (obj.OwnerId.Target is DBDictionary dict && dict.entries.ContainsValue(obj.ObjectId))
                 {

@@ -14,7 +14,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
-        public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
         public override string ToString() => $"({X},{Y})";
     }
 

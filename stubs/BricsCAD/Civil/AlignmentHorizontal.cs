@@ -125,7 +125,7 @@ namespace Bricscad.Civil
         // The vertical alignments, 3D alignments and vertical views based on this one, in handle order.
         List<T> Based<T>(Func<T, ObjectId> baseOf) where T : DBObject =>
             Database == null ? new List<T>() :
-            Database.objects.Values.OfType<T>().Where(o => !o.IsErased && baseOf(o) == ObjectId).OrderBy(o => o.Handle.Value).ToList();
+            Database.objects.Values.OfType<T>().Where(o => baseOf(o) == ObjectId).OrderBy(o => o.Handle.Value).ToList();
 
         public uint VerticalAlignmentCount => (uint)Based<AlignmentVertical>(v => v.BaseHorizontalAlignment).Count;
         public ObjectId get_VerticalAlignment(uint index) => Based<AlignmentVertical>(v => v.BaseHorizontalAlignment)[(int)index].ObjectId;
