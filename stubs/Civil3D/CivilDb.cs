@@ -18,15 +18,12 @@ namespace Autodesk.Civil
         internal static List<DBObject> Objects(Database db) =>
             db.objects.Values.OrderBy(o => o.handle).ToList();
 
-        /// <summary>The object an id names (null for a null id or an unknown handle).</summary>
-        internal static DBObject Open(ObjectId id) => id.Target;
-
         /// <summary>Appends a new entity to model space; an open transaction's Abort drops it again.</summary>
         internal static ObjectId AddEntity(Database db, Entity entity) => db.ModelSpace.AppendEntity(entity);
 
         /// <summary>A curve's vertices (a polyline's elevation as Z).</summary>
         internal static Point3d[] Vertices(ObjectId id) =>
-            (Open(id) as Curve ?? throw new ArgumentException("eNotThatKindOfClass: not a curve")).VertexPoints();
+            (id.Target as Curve ?? throw new ArgumentException("eNotThatKindOfClass: not a curve")).VertexPoints();
 
         internal static double[] Xyz(Point3d p) => new[] { p.X, p.Y, p.Z };
 

@@ -121,9 +121,9 @@ namespace Autodesk.Civil.DatabaseServices
         public static ObjectId Create(string surfaceName, ObjectId baseSurfaceId, ObjectId comparisonSurfaceId, ObjectId styleId)
         {
             Database db = HostApplicationServices.WorkingDatabase;
-            if (!(CivilDb.Open(baseSurfaceId) is Surface) || !(CivilDb.Open(comparisonSurfaceId) is Surface))
+            if (!(baseSurfaceId.Target is Surface) || !(comparisonSurfaceId.Target is Surface))
                 throw new ArgumentException("base and comparison must be surfaces");
-            if (!(CivilDb.Open(styleId) is SurfaceStyle))
+            if (!(styleId.Target is SurfaceStyle))
                 throw new ArgumentException("not a surface style");
             var s = new TinVolumeSurface { Name = surfaceName, BaseId = baseSurfaceId, ComparisonId = comparisonSurfaceId, StyleId = styleId };
             return CivilDb.AddEntity(db, s);
@@ -134,8 +134,8 @@ namespace Autodesk.Civil.DatabaseServices
         {
             get
             {
-                var b = CivilDb.Open(BaseId) as Surface;
-                var c = CivilDb.Open(ComparisonId) as Surface;
+                var b = BaseId.Target as Surface;
+                var c = ComparisonId.Target as Surface;
                 return StandIn.Civil.Tin.Volume(b?.Tin ?? new StandIn.Civil.Tin(), c?.Tin ?? new StandIn.Civil.Tin());
             }
         }
