@@ -90,6 +90,7 @@ Polyline 62 elevation=11.0 points=((20 20) (80 20))
     [InlineData("(SMAddSurfContours \"FG\" \"61\" \"62\" \"60\")", "Invalid 2nd argument. not a handle list.")]
     [InlineData("(SMAddSurfContours \"FG\" '(\"61\" 62))", "Invalid handle.")]
     [InlineData("(SMAddSurfContours \"FG\")", "error too few arguments")]
+    [InlineData("(SMAddSurfContours \"FG\" '(\"60\") \"extra\")", "error too many arguments")]
     public void ErrorsPrintTheirMessageAndReturnNil(string call, string error)
     {
         var s = Civil3D();

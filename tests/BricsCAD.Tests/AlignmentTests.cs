@@ -24,6 +24,7 @@ AlignmentViewVertical 230 horizontal=200 origin=(0 -100) base=95.0 height=100.0 
 TinSurface 240 name=""Ground"" points=((-10 -10 90) (160 -10 90) (160 100 101) (-10 100 101))
 AlignmentVertical 250 name=""Main Road EG"" horizontal=200 surface=240
 Polyline 260 points=((0 50) (30 90)) elevation=5.0
+AlignmentHorizontal 270 name=""West Road"" station=0.0 start=(500 500) direction=3.141592653589793 elements=((""line"" 100.0))
 ";
     static readonly double Quarter = 50 * Math.PI / 2;
 
@@ -101,6 +102,8 @@ Polyline 260 points=((0 50) (30 90)) elevation=5.0
         Near(new[] { 50, -5.0 }, s.Eval("(smGetAlignmentPtAtStaOff \"200\" 1050.0 5.0)"));
         Near(new[] { 100 + 55 * r, 50 - 55 * r }, s.Eval($"(smGetAlignmentPtAtStaOff \"220\" {N(mid)} 5.0)"));
         Assert.Equal("nil", s.Eval("(smGetAlignmentPtAtStaOff \"200\" 900.0 0.0)")); // before the start
+        Near(new[] { 470, 506.0 }, s.Eval("(smGetAlignmentPtAtStaOff \"270\" 30.0 6.0)")); // heading west: right is north
+        Near(new[] { 470, 494.0 }, s.Eval("(smGetAlignmentPtAtStaOff \"270\" 30.0 -6.0)"));
     }
 
     [Fact]
@@ -146,7 +149,7 @@ Polyline 260 points=((0 50) (30 90)) elevation=5.0
         Assert.Equal("\"200\"", s.Eval("(smGetVAAlignmentViewHandle \"230\")"));
         Near(new[] { 0, len, 105, 95, 10, 0, 1, 0, -100, 0, len, 0, 0 }, Flat(s.Eval("(smGetVAAlignmentViewData \"230\")")));
         Assert.Equal("T", s.Eval("(smSetVAAlignmentViewBase \"230\" 90.0 50.0)"));
-        Assert.Equal("T", s.Eval("(smSetVAAlignmentViewBase \"230\" nil 60.0)"));
+        Assert.Equal("T", s.Eval("(smSetVAAlignmentViewBase \"230\" nil 60)"));
         Assert.Equal("nil", s.Eval("(smSetVAAlignmentViewBase \"210\" 90.0)"));
         string saved = Path.ChangeExtension(HostSession.TempFile("", ".dwg"), ".saved.dwg");
         s.Host.Database.SaveAs(saved, DwgVersion.Current);

@@ -83,9 +83,6 @@ public abstract class SmDosCases : IDisposable
     [Fact]
     public void CopyCopiesIntoAFolderOrUnderANewName()
     {
-        // Mono sets a copy's file time to the microsecond only; the copy is verified by its time, so the sources
-        // get whole-second times, as files made on Windows have.
-        foreach (string f in Directory.GetFiles(Dir)) File.SetLastWriteTime(f, new DateTime(2024, 5, 6, 7, 8, 9));
         Assert.Equal("T", Eval("(SMDOS_COPY " + Q(P("*.txt")) + " " + Q(P("sub") + "\\") + ")"));
         Assert.Equal("bb", File.ReadAllText(P("sub/b.txt")));
         Assert.True(File.Exists(P("sub/a.txt")));

@@ -1890,7 +1890,7 @@ namespace VellaVo.ACADTools
 
                         FileInfo tarFileInfo = filTargetInfo[0];
 
-                        if (tarFileInfo.Exists && (srcFileInfo.Length == tarFileInfo.Length) && (srcFileInfo.LastWriteTime == tarFileInfo.LastWriteTime))
+                        if (tarFileInfo.Exists && (srcFileInfo.Length == tarFileInfo.Length) && (Math.Abs((srcFileInfo.LastWriteTime - tarFileInfo.LastWriteTime).TotalSeconds) <= 2))
                         {
                         }
                         else

@@ -446,7 +446,7 @@ namespace LorreZo
                     return false;
                 }
             }
-            if (arrLength - 1 < endLstIndex)
+            if (endLstIndex < arrLength - 1)
             {
                 ed.WriteMessage("\n; error too many arguments: surfaceName, contour handles list ");
                 return false;

@@ -1469,7 +1469,7 @@ namespace VellaVo.ACADTools {
                         FileInfo f4 = rs4[0];
 
                         if (f4.Exists) {
-                            if (f3.Length != f4.Length || f3.LastWriteTime != f4.LastWriteTime) {
+                            if (f3.Length != f4.Length || Math.Abs((f3.LastWriteTime - f4.LastWriteTime).TotalSeconds) > 2) {
                                 return false;
                             }
                         } else {

@@ -775,7 +775,7 @@ namespace VellaVo.BCTools
                             Vector3d curdVect = alh.GetFirstDerivative(curdParam);
                             Plane plPerp = new Plane(pt0, new Vector3d(0.0d, 0.0d, 1.0d));
 
-                            curStartAngle = SMMath.LATR(curdVect.AngleOnPlane(plPerp));
+                            curStartAngle = SMMath.NormR(curdVect.AngleOnPlane(plPerp));
 
                             Point3d p3dOut = SMPoints.Polar(curPt, (curStartAngle - SMMath.DTR(90)), valOff);
                             p2dOut = new Point2d(p3dOut.X, p3dOut.Y);

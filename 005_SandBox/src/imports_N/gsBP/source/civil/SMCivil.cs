@@ -917,7 +917,7 @@ namespace VellaVo.BCTools
 	    if (args.Length > 2)
 		{
 		short code2 = args[2].TypeCode;
-		if (code2 != (int)LispDataType.Int32 && code2 != (int)LispDataType.Double && code2 != (int)LispDataType.Nil)
+		if (code2 != (int)LispDataType.Int16 && code2 != (int)LispDataType.Double && code2 != (int)LispDataType.Nil)
 		    {
 		    ed.WriteMessage("\n; error: bad argument type: numberp " + Convert.ToString(args[2].Value) + " ");
 		    return false;
