@@ -1,7 +1,8 @@
 // Part of the CAD stand-ins (AutoCAD, BricsCAD): the host program, acad.exe or bricscad.exe. It loads plug-ins as
 // NETLOAD does, opens the drawing, and reads standard input a line at a time as the command line and AutoLISP would:
 // `(name arg ...)` calls a LISP function, `(setvar "NAME" value)` / `(getvar "NAME")` set and read system variables,
-// a bare word runs a command. Each result is printed on a line of its own in AutoLISP notation.
+// a bare word runs a command. Each result is printed on a line of its own in AutoLISP notation. It runs a window
+// message loop, as the CAD programs do, so it needs a display.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -131,8 +132,17 @@ namespace StandIn
             }
             host.Open(drawing);
             foreach (string p in plugins) host.Load(Path.GetFullPath(p));
-            string line;
-            while ((line = Console.In.ReadLine()) != null) host.Eval(line);
+            // As the CAD programs do, the main thread runs the window message loop, so that the clipboard and windows are
+            // served while the host waits for input; the lines are read on another thread and each call runs on this one.
+            var ui = new System.Windows.Forms.Control();
+            ui.CreateControl();
+            new System.Threading.Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) ui.Invoke((Action<string>)(l => host.Eval(l)), line);
+                ui.BeginInvoke((Action)System.Windows.Forms.Application.ExitThread);
+            }) { IsBackground = true }.Start();
+            System.Windows.Forms.Application.Run();
             return 0;
         }
 

@@ -42,8 +42,9 @@ public static class Dialogs
     }
 
     // Both test projects run at once on one display, and Mono's file dialog rewrites ~/.recently-used when a file is
-    // chosen: one dialog at a time across the processes, held by a lock file that only one of them can create.
-    static string HoldTheDisplay()
+    // chosen: one dialog (or clipboard test) at a time across the processes, held by a lock file that only one of them
+    // can create.
+    public static string HoldTheDisplay()
     {
         string path = Path.Combine(Path.GetTempPath(), "smartsmstyle-dialog.lock");
         if (File.Exists(path) && File.GetLastWriteTime(path) < DateTime.Now.AddMinutes(-2)) File.Delete(path); // left by a killed run

@@ -2,6 +2,7 @@
 // SMDosLib copies take the same paths; each test project names its host's plug-in in a small subclass.
 // Each test works in a fresh folder: a.txt, b.txt, c.dat, empty/, sab/, sub/deep/.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -9,11 +10,13 @@ using Xunit;
 public abstract class SmDosCases : IDisposable
 {
     protected readonly HostSession S;
+    readonly string plugin;
     protected readonly string Dir = Path.Combine(Path.GetTempPath(), "smdos-" + Guid.NewGuid().ToString("N"));
 
     protected SmDosCases(string plugin)
     {
         S = new HostSession(null, plugin);
+        this.plugin = plugin;
         foreach (string d in new[] { "empty", "sab", "sub/deep" }) Directory.CreateDirectory(P(d));
         File.WriteAllText(P("a.txt"), "a");
         File.WriteAllText(P("b.txt"), "bb");
@@ -155,10 +158,33 @@ public abstract class SmDosCases : IDisposable
     }
 
     [Fact]
-    public void ClipboardSetsAndReadsTheText()
+    public void ClipboardTextCanBePastedByAnotherProgramWhileTheHostWaits()
     {
-        Assert.Equal("\"survey 12.5\"", Eval("(SMDOS_CLIPBOARD \"survey 12.5\")"));
-        Assert.Equal("\"survey 12.5\"", Eval("(SMDOS_CLIPBOARD)"));
+        // The host program as its users run it; xclip, another X client, pastes while the host waits for its next
+        // line. The clipboard is the display's, which both test projects share: one of them at a time holds it.
+        string held = Dialogs.HoldTheDisplay();
+        try
+        {
+            var host = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(StandIn.Host).Assembly.Location}\" {plugin}")
+            {
+                WorkingDirectory = AppContext.BaseDirectory, UseShellExecute = false,
+                RedirectStandardInput = true, RedirectStandardOutput = true,
+            });
+            host.StandardInput.WriteLine("(SMDOS_CLIPBOARD \"survey 12.5\")");
+            Assert.Equal("\"survey 12.5\"", host.StandardOutput.ReadLine());
+            // Mono sends the new owner to the X server when its message loop next runs, just after the result is printed
+            var paste = Process.Start(new ProcessStartInfo("timeout",
+                "10 sh -c \"until xclip -o -selection clipboard 2>/dev/null; do sleep 0.1; done\"")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true,
+            });
+            string pasted = paste.StandardOutput.ReadToEnd();
+            host.StandardInput.WriteLine("(SMDOS_CLIPBOARD)");
+            host.StandardInput.Close();
+            Assert.Equal("\"survey 12.5\"", host.StandardOutput.ReadToEnd().Trim());
+            Assert.Equal("survey 12.5", pasted);
+        }
+        finally { File.Delete(held); }
     }
 
     [Theory]
