@@ -174,19 +174,11 @@ AlignmentHorizontal 270 name=""West Road"" station=0.0 start=(500 500) direction
     [InlineData("(smGetVAlignmentElevation \"210\" \"x\")", "bad argument type: numberp x")]
     [InlineData("(smGetVAAlignmentViewData)", "too few arguments")]
     [InlineData("(smGetVAAlignmentViewName 230)", "bad argument type: stringp 230")]
-    public void ArgumentErrorsReturnNil(string call, string error)
-    {
-        var s = Session();
-        Assert.Equal("nil", s.Eval(call));
-        Assert.Contains(error, s.Output);
-    }
-
-    [Theory]
     [InlineData("(smSetVAAlignmentViewBase)", "too few arguments")]
     [InlineData("(smSetVAAlignmentViewBase \"230\" 1.0 2.0 3.0)", "too many arguments")]
     [InlineData("(smSetVAAlignmentViewBase \"230\" \"x\")", "bad argument type: numberp x")]
     [InlineData("(smSetVAAlignmentViewBase \"230\" 1.0 \"y\")", "bad argument type: numberp y")]
-    public void ViewBaseArgumentErrors(string call, string error)
+    public void ArgumentErrorsReturnNil(string call, string error)
     {
         var s = Session();
         Assert.Equal("nil", s.Eval(call));
