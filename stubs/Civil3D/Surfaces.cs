@@ -166,6 +166,7 @@ namespace Autodesk.Civil.DatabaseServices
         {
             var tin = surface as TinSurface;
             if (tin == null) throw new InvalidOperationException("boundaries apply to TIN surfaces");
+            tin.AssertWriteEnabled();
             foreach (ObjectId id in boundaryEntities)
                 tin.Boundaries.Add(new KeyValuePair<SurfaceBoundaryType, Point3d[]>(boundaryType, CivilDb.Vertices(id)));
             tin.Changed();

@@ -68,7 +68,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Id => ObjectId;
         public Handle Handle => new Handle(handle);
         public ObjectId OwnerId { get; internal set; }
-        public void UpgradeOpen() { }
+        internal bool writeEnabled;
+        public void UpgradeOpen() { writeEnabled = true; }
+        /// <summary>Throws, as the CAD program does, when a change reaches a database object opened for read.</summary>
+        internal void AssertWriteEnabled() { if (Database != null && !writeEnabled) throw new InvalidOperationException("eNotOpenForWrite"); }
         public void Dispose() { }
 
         /// <summary>Reads this object's properties from the drawing file (or a transaction's snapshot).</summary>
@@ -420,10 +423,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public TransactionManager TransactionManager => db.TransactionManager;
 
-        public DBObject GetObject(ObjectId id, OpenMode mode) =>
-            id.Target ?? throw new InvalidOperationException(id.IsNull ? "eNullObjectId" : "eUnknownHandle");
+        public DBObject GetObject(ObjectId id, OpenMode mode)
+        {
+            DBObject obj = id.Target ?? throw new InvalidOperationException(id.IsNull ? "eNullObjectId" : "eUnknownHandle");
+            obj.writeEnabled |= mode == OpenMode.ForWrite;
+            return obj;
+        }
 
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (add) db.Add(obj); }
+        public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (add) { db.Add(obj); obj.writeEnabled = true; } }
 
         public void Commit() => End();
 
@@ -444,7 +451,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             End();
         }
 
-        void End() { done = true; db.TransactionManager.stack.Remove(this); }
+        void End()
+        {
+            done = true;
+            db.TransactionManager.stack.Remove(this);
+            if (db.TransactionManager.stack.Count == 0)   // the objects it opened are closed
+                foreach (DBObject obj in db.objects.Values) obj.writeEnabled = false;
+        }
 
         public void Dispose() { if (!done) Abort(); }
     }

@@ -36,6 +36,7 @@ namespace Bricscad.Civil
 
         public void AddConstraints(IEnumerable<TinSurfaceConstraint> constraints, bool addReactor)
         {
+            AssertWriteEnabled();
             foreach (var c in constraints.ToList())
             {
                 var vertices = c.Vertices().Select(Xyz).ToList();

@@ -375,6 +375,7 @@ namespace LorreZo
 
                         if (surf.Name == baseSurfName)
                         {
+                            surf.UpgradeOpen();
                             ObjectIdCollection objCol = new ObjectIdCollection();
                             objCol.Add(id);
 

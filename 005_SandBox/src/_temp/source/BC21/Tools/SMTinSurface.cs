@@ -482,7 +482,7 @@ namespace VellaVo.BCTools
 
                     if (objSurface is Bricscad.Civil.TinSurface)
                     {
-                        var tin = (Bricscad.Civil.TinSurface)Tx.GetObject(acadObjIdSurface, OpenMode.ForRead);
+                        var tin = (Bricscad.Civil.TinSurface)Tx.GetObject(acadObjIdSurface, OpenMode.ForWrite);
                         var tsBoundary = new TinSurfaceBoundary(TinBoundaryType.Void);
                         tsBoundary.SetData(acadObjIdPolyLine, 0.1d);
                         try
