@@ -23,7 +23,7 @@ namespace LorreZo
 		}
 		[Autodesk.AutoCAD.Runtime.CommandMethod("LorreZoCommands", "SmartRemoveAppTab", null,
 		Autodesk.AutoCAD.Runtime.CommandFlags.Modal, null, "LorreZo21.chm", "RemoveAppTab")]
-		public static void smRemoveAppTab(ResultBuffer resBuf)
+		public static void smRemoveAppTab()
 		{
 			try
 			{

@@ -648,7 +648,7 @@ namespace VellaVo.ACADTools
             int cYPort = (short)Application.GetSystemVariable("CVPORT");
 
             // add an extra text style 
-            bool isNotAnnotative = styleAn(styleName);
+            bool isNotAnnotative = styleAn(name);
             if ((tilemode == 0) && (1 == cYPort) && (!isNotAnnotative))
             {
                 styleNameForPS = name + "-PS";
@@ -716,9 +716,9 @@ namespace VellaVo.ACADTools
                         tstr.FileName = font;
                         tstr.TextSize = cHeight;
                         if (isAnnotative == true)
-                            tstr.Annotative = AnnotativeStates.False;
-                        else
                             tstr.Annotative = AnnotativeStates.True;
+                        else
+                            tstr.Annotative = AnnotativeStates.False;
 
                         tstr.ObliquingAngle = DTR(obliqueAngle);
                         tstr.XScale = widthFactor;
@@ -735,9 +735,9 @@ namespace VellaVo.ACADTools
                         tstr.FileName = font;
                         tstr.TextSize = cHeight;
                         if (isAnnotative == true)
-                            tstr.Annotative = AnnotativeStates.False;
-                        else
                             tstr.Annotative = AnnotativeStates.True;
+                        else
+                            tstr.Annotative = AnnotativeStates.False;
                         tstr.ObliquingAngle = DTR(obliqueAngle);
                         tstr.XScale = widthFactor;
                         tt.Add(tstr);
@@ -766,9 +766,9 @@ namespace VellaVo.ACADTools
                             tstr.FileName = font;
                             tstr.TextSize = x;
                             if (isAnnotative == true)
-                                tstr.Annotative = AnnotativeStates.False;
-                            else
                                 tstr.Annotative = AnnotativeStates.True;
+                            else
+                                tstr.Annotative = AnnotativeStates.False;
     
                             tstr.ObliquingAngle = DTR(obliqueAngle);
                             tstr.XScale = widthFactor;
@@ -786,9 +786,9 @@ namespace VellaVo.ACADTools
                             tstr.FileName = font;
                             tstr.TextSize = x;
                             if (isAnnotative == true)
-                                tstr.Annotative = AnnotativeStates.False;
-                            else
                                 tstr.Annotative = AnnotativeStates.True;
+                            else
+                                tstr.Annotative = AnnotativeStates.False;
             
                             tstr.ObliquingAngle = DTR(obliqueAngle);
                             tstr.XScale = widthFactor;
@@ -801,14 +801,13 @@ namespace VellaVo.ACADTools
 
                         }
                     }
+                    tr.Commit();
                 }
                 catch (System.Exception ex)
                 {
                     string errorMsg = ex.Message;
-                }
-                finally
-                {
-                    tr.Commit();
+                    ed.WriteMessage("\n; error: " + errorMsg + " ");
+                    return returnVal;
                 }
             }
 

@@ -129,10 +129,10 @@ namespace VellaVo.ACADTools
 
 
 		[LispFunction("smListAssemblies")]
-		public List<string> smListAssemblies(ResultBuffer resBuf)
+		public ResultBuffer smListAssemblies(ResultBuffer resBuf)
 		{
 			List<string> files = GetLoadedAssemblies();
-			return files;
+			return new ResultBuffer(files.Select(f => new TypedValue((int)LispDataType.Text, f)).ToArray());
 		}
 
 

@@ -77,7 +77,7 @@ Polyline 62 elevation=11.0 points=((20 20) (80 20))
     }
 
     [Theory]
-    [InlineData("(SMGetSurfTinVolume \"EG\" \"XX\" \"0\" \"VOL\" \"V\" \"d\" \"Standard\")", "")]
+    [InlineData("(SMGetSurfTinVolume \"EG\" \"XX\" \"0\" \"VOL\" \"V\" \"d\" \"Standard\")", "Error: ")]
     [InlineData("(SMGetSurfTinVolume \"EG\" \"FG\" \"0\" \"VOL\" \"V\" \"d\")", "error too few arguments")]
     [InlineData("(SMGetSurfTinVolume)", "error too few arguments")]
     [InlineData("(SMGetSurfTinVolume \"EG\" \"FG\" \"0\" \"VOL\" \"V\" \"d\" 5)", "Invalid argument. All arguments at strings.")]

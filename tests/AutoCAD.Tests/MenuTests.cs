@@ -29,6 +29,8 @@ public class MenuTests
             "panel Id_LorreZoAppSetup\npanel ID_PanelDraw\npanel Id_LorreZoAppHelp\n");
         var entries = File.ReadAllLines(file).Select(l => l.Trim()).Where(l => !l.StartsWith("#"));
         Assert.Equal(new[] { "workspace Drafting & Annotation", "tabref ID_TabHome", "tab ID_TabHome", "panel ID_PanelDraw" }, entries);
+        // AutoCAD runs a command method only when it takes no parameters
+        Assert.Empty(Type.GetType("LorreZo.SMCUI, SmartSMStyle.AutoCAD").GetMethod("smRemoveAppTab").GetParameters());
     }
 
     [Fact]

@@ -42,6 +42,7 @@ public class SetupTests
         var s = new HostSession(null, Plugin);
         Assert.Contains("(\"SmartSMStyle.AutoCAD.dll\" . \"1.0.0.0\")", s.Eval("(smGetAssemblies)"));
         Assert.Contains("\"SMARTSMSTYLE.AUTOCAD.DLL\"", s.Eval("(smListAssemblies)"));
+        Assert.IsType<ResultBuffer>(new VellaVo.ACADTools.SMSetup().smListAssemblies(null));   // what AutoCAD hands to LISP
     }
 
     [Fact]

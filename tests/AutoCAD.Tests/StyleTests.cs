@@ -34,8 +34,22 @@ public class StyleTests
         TextStyleTableRecord style = Style(s.Host.Database, "L150");
         Assert.Equal("MONOPLEX", style.FileName);
         Assert.Equal(6.0, style.TextSize, 9);
+        Assert.Equal(AnnotativeStates.False, style.Annotative);
         Assert.Equal(style.ObjectId, s.Host.Database.Textstyle);
         Assert.Null(Style(s.Host.Database, "L150-PS"));
+    }
+
+    [Fact]
+    public void AnnotativeSettingMakesAnAnnotativeStyleAtPlotHeight()
+    {
+        var s = new HostSession(@"
+DBDictionary 100 owner=C key=""RAC_DWG_Values""
+Xrecord 101 owner=100 key=""AnnotativeStyles"" data=((90 . 1))
+", Plugin);
+        s.Eval("(SMStyle \"StyleMedium\")");
+        TextStyleTableRecord style = Style(s.Host.Database, "L150");
+        Assert.Equal(AnnotativeStates.True, style.Annotative);
+        Assert.Equal(0.15, style.TextSize, 9);
     }
 
     [Fact]

@@ -11,6 +11,7 @@ public class SetupTests
         var s = new HostSession(null, Plugin);
         Assert.Matches("\\(\"SmartSMStyle.BricsCAD.dll\" \"1.0.0.0\"\\)", s.Eval("(smGetAssemblies)"));
         Assert.Contains("\"SMARTSMSTYLE.BRICSCAD.DLL\"", s.Eval("(smListAssemblies)"));
+        Assert.IsType<Teigha.DatabaseServices.ResultBuffer>(new VellaVo.ACADTools.SMSetup().smListAssemblies(null));   // what BricsCAD hands to LISP
         Assert.Equal("nil", s.Eval("(smIsCivil3d)"));
     }
 }

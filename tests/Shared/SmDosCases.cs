@@ -64,6 +64,9 @@ public abstract class SmDosCases : IDisposable
         Assert.True(File.GetAttributes(P("a.txt")).HasFlag(FileAttributes.ReadOnly));
         Assert.Equal("((\"a.txt\" . 1) (\"b.txt\" . 0))", Eval("(SMDOS_ATTRIB " + Q(P("*.txt")) + ")"));
         Assert.Equal("nil", Eval("(SMDOS_ATTRIB " + Q(P("none.txt")) + ")"));
+        Assert.Equal("((\"b.txt\" . 11))", Eval("(SMDOS_ATTRIB " + Q(P("b.txt")) + " 11)"));
+        Assert.True(File.GetAttributes(P("b.txt")).HasFlag(FileAttributes.ReadOnly));
+        Assert.Equal("((\"c.dat\" . -1))", Eval("(SMDOS_ATTRIB " + Q(P("c.dat")) + " -1)"));
     }
 
     [Fact]
@@ -81,6 +84,17 @@ public abstract class SmDosCases : IDisposable
         Assert.True(File.GetAttributes(P("sub")).HasFlag(FileAttributes.ReadOnly));
         Assert.Equal("((\"sab\" . 0) (\"sub\" . 1))", Eval("(SMDOS_DIRATTRIB " + Q(P("s*")) + ")"));
         Assert.Equal("nil", Eval("(SMDOS_DIRATTRIB " + Q(P("none") + "\\") + ")"));
+        Assert.Equal("((\"sub\" . 1))", Eval("(SMDOS_DIRATTRIB " + Q(P("sub") + "/") + ")"));
+        Assert.Equal("((\"sab\" . 11))", Eval("(SMDOS_DIRATTRIB " + Q(P("sab") + "\\") + " 11)"));
+        Assert.True(File.GetAttributes(P("sab")).HasFlag(FileAttributes.ReadOnly));
+        Assert.Equal("((\"empty\" . -1))", Eval("(SMDOS_DIRATTRIB " + Q(P("empty") + "\\") + " -1)"));
+    }
+
+    [Fact]
+    public void DirAttribWithNoPathReadsTheDefaultFolder()
+    {
+        UseAsDefaultFolder(Dir);
+        Assert.Equal("((" + Q(Path.GetFileName(Dir)) + " . 0))", Eval("(SMDOS_DIRATTRIB)"));
     }
 
     [Fact]
@@ -92,6 +106,8 @@ public abstract class SmDosCases : IDisposable
         Assert.Equal("T", Eval("(SMDOS_COPY " + Q(P("c.dat")) + " " + Q(P("sub/e.dat")) + ")"));
         Assert.Equal("ccc", File.ReadAllText(P("sub/e.dat")));
         Assert.Equal("nil", Eval("(SMDOS_COPY " + Q(P("none.dat")) + " " + Q(P("sub") + "\\") + ")"));
+        Assert.Equal("T", Eval("(SMDOS_COPY " + Q(P("*.txt")) + " " + Q(P("sab") + "/") + ")"));
+        Assert.Equal("bb", File.ReadAllText(P("sab/b.txt")));
     }
 
     [Fact]
@@ -108,6 +124,8 @@ public abstract class SmDosCases : IDisposable
         using (File.Open(P("c.dat"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
             Assert.Equal("T", Eval("(SMDOS_OPENP " + Q(P("c.dat")) + ")"));
         Assert.Equal("nil", Eval("(SMDOS_OPENP " + Q(P("c.dat")) + ")"));
+        Assert.Equal("nil", Eval("(SMDOS_OPENP " + Q(P("none.dat")) + ")"));
+        Assert.Equal("nil", Eval("(SMDOS_OPENP " + Q(P("none/c.dat")) + ")"));
     }
 
     [Fact]

@@ -100,10 +100,10 @@ namespace VellaVo.ACADTools
         }
 
         [LispFunction("smListAssemblies")]
-        public List<string> smListAssemblies(ResultBuffer resBuf)
+        public ResultBuffer smListAssemblies(ResultBuffer resBuf)
         {
             var ret = GetLoadedAssemblies();
-            return ret;
+            return new ResultBuffer(ret.Select(f => new TypedValue((int)LispDataType.Text, f)).ToArray());
         }
     }
 }

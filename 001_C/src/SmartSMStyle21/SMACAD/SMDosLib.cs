@@ -30,6 +30,7 @@ namespace VellaVo.ACADTools
 
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
             folderBrowserDialog.Description = "Select a folder";
+            folderBrowserDialog.ShowNewFolderButton = false;
 
             DialogResult result;
             if ((resBuf == null))
@@ -395,8 +396,8 @@ namespace VellaVo.ACADTools
 
                     string strArg1Val = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value, System.Globalization.CultureInfo.InvariantCulture);
 
-                    // Convert string (hexadecimal) to int...
-                    iAttrib = System.Convert.ToInt16(strArg1Val, 16);
+                    // Convert string (decimal) to int...
+                    iAttrib = System.Convert.ToInt16(strArg1Val);
 
                     // It says set new attribute!
                     blSet = true;
@@ -696,7 +697,7 @@ namespace VellaVo.ACADTools
                 // Only file, with extension...
                 base_name = Path.GetFileName(path);
 
-                txtPath = dirpath;
+                txtPath = ("" == dirpath) ? desktopPath : dirpath;
 
                 if ("" == base_name) txtFileSpec = "*.*"; else txtFileSpec = base_name;
             }
@@ -785,7 +786,7 @@ namespace VellaVo.ACADTools
                     string strLastChr = strPath.Substring(strPath.Length - 1);
 
                     // The path requested is the directory itself - 
-                    if (strLastChr == "\\")
+                    if (strLastChr == "\\" || strLastChr == "/")
                     {
                         // Assigns an empty child...
                         strChildren = "";
@@ -810,8 +811,8 @@ namespace VellaVo.ACADTools
 
                     string strArg1Val = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value, System.Globalization.CultureInfo.InvariantCulture);
 
-                    // Convert string (hexadecimal) to int...
-                    iAttrib = System.Convert.ToInt16(strArg1Val, 16);
+                    // Convert string (decimal) to int...
+                    iAttrib = System.Convert.ToInt16(strArg1Val);
 
                     // It says set new attribute!
                     blSet = true;
@@ -1291,6 +1292,14 @@ namespace VellaVo.ACADTools
 
                 FileInfo file = new FileInfo(strFile);
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
+            }
+            catch (FileNotFoundException)
+            {
+                return false;
+            }
+            catch (DirectoryNotFoundException)
+            {
+                return false;
             }
             catch (IOException)
             {
@@ -1817,7 +1826,7 @@ namespace VellaVo.ACADTools
             strChr = strTarget.Substring(strTarget.Length - 1);
 
             // Target without a final separator - we are given a file name!
-            if (strChr != "\\")
+            if (strChr != "\\" && strChr != "/")
             {
                 strRenamed = txtFileSpec;
                 strTarget = txtPath;
@@ -2025,7 +2034,7 @@ namespace VellaVo.ACADTools
             if ((resBuf == null))
             {
                 // GET...
-                strRead = System.Windows.Forms.Clipboard.GetText();
+                try { strRead = System.Windows.Forms.Clipboard.GetText(); } catch { return null; }
 
                 if (strRead == "DOS_CLIPBOARD") return "";
 

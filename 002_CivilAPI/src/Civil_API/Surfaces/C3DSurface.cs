@@ -293,13 +293,14 @@ namespace LorreZo
                     }
                     catch
                     {
+                        throw;
                     }
                     Tx.Commit(); 
                 }
             }
-            catch
+            catch (System.Exception e)
             {
-                ed.WriteMessage("\nError: ");
+                ed.WriteMessage("\nError: " + e.Message + " ");
                 result = null;
             }
             finally

@@ -403,6 +403,7 @@ namespace VellaVo.ACADTools {
 
             FolderBrowserDialog dl = new FolderBrowserDialog();
             dl.Description = "Select a folder";
+            dl.ShowNewFolderButton = false;
 
             DialogResult dlr;
 
@@ -623,7 +624,7 @@ namespace VellaVo.ACADTools {
 
             if (resBuf == null) {
                 ParsePath("");
-                filespec = txtPath;
+                filespec = txtPath + "\\";    // the directory itself
             } else {
                 resArray = resBuf.AsArray();
                 arguments = resBuf.AsArray();
@@ -642,7 +643,7 @@ namespace VellaVo.ACADTools {
                     }
                     filespec = System.Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
                     ParsePath(filespec);
-                    if (filespec.EndsWith("\\")) {
+                    if (filespec.EndsWith("\\") || filespec.EndsWith("/")) {
                         fileSpecInp = "";
                     } else {
                         filespec = txtPath;          // separate path and filespec
@@ -657,7 +658,7 @@ namespace VellaVo.ACADTools {
                         return null;
                     }
                     string optionText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
-                    option = System.Convert.ToInt16(optionText, 16);
+                    option = System.Convert.ToInt16(optionText);
                     flag = true;
                     if (option < -1 || option > 15) {
                         string dumpText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
@@ -910,6 +911,7 @@ namespace VellaVo.ACADTools {
                     txtFileSpec = "*.*";
                 } else {
                     txtPath = Path.GetDirectoryName(path);
+                    if ("" == txtPath) txtPath = currentDirectory;
                     fileName = Path.GetFileName(path);
                     if ("" == fileName)
                         txtFileSpec = "*.*";
@@ -1024,7 +1026,7 @@ namespace VellaVo.ACADTools {
                         return null;
                     }
                     string dumpText2 = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
-                    option = System.Convert.ToInt16(dumpText2, 16);
+                    option = System.Convert.ToInt16(dumpText2);
                     flag = true;
                     if (option < -1 || option > 15)
                     {
@@ -1211,6 +1213,10 @@ namespace VellaVo.ACADTools {
                 string dumpText = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
                 FileInfo file = new FileInfo(dumpText);
                 fs = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
+            } catch (FileNotFoundException) {
+                return false;
+            } catch (DirectoryNotFoundException) {
+                return false;
             } catch (IOException) {
                 return true;
             } finally {
@@ -1423,7 +1429,7 @@ namespace VellaVo.ACADTools {
             toPath = Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
             ParsePath(toPath);                  // separate path and filespec
             String slash = toPath.Length > 0 ? toPath.Substring(toPath.Length - 1) : "";
-            if (slash == "\\") {
+            if (slash == "\\" || slash == "/") {
                 toFileSpec = "";
             } else {
                 toPath = txtPath;               // separate path and filespec
@@ -1576,7 +1582,7 @@ namespace VellaVo.ACADTools {
 
             String resultList = "";
             if (null == resBuf) {
-                resultList = System.Windows.Forms.Clipboard.GetText();
+                try { resultList = System.Windows.Forms.Clipboard.GetText(); } catch { return null; }
                 if (resultList == "DOS_CLIPBOARD")
                     return "";
                 else
