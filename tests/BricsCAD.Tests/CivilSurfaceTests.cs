@@ -140,7 +140,7 @@ TinSurface 111 name=""FG"" description=""design"" points=((0 0 5) (10 0 5) (10 1
         Assert.Equal("T", s.Eval("(smSetTINSurfaceVisibility \"110\" 3)"));
         Assert.Equal("nil", s.Eval("(smSetTINSurfaceVisibility \"100\" 3)"));
         string v = s.Eval("(smGetSurfTinVolume \"V\" \"\" \"110\" \"111\" \"110\")").Trim('"');
-        Assert.Equal("nil", s.Eval($"(smSetTINSurfaceVisibility \"{v}\" 1)"));   // set, but the code answers nil
+        Assert.Equal("T", s.Eval($"(smSetTINSurfaceVisibility \"{v}\" 1)"));
         string saved = Saved(s);
         Assert.Contains("TinSurface 110 layer=\"0\" name=\"EG\" description=\"\" style=3", saved);
         Assert.Contains($"TinVolumeSurface {v} layer=\"0\" name=\"V\" description=\"\" style=1", saved);

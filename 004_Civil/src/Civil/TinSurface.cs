@@ -753,7 +753,7 @@ namespace VellaVo.BCTools
 
                     tr.Commit() ;
 
-                    if (res == new Point3dCollection())
+                    if (res.Count == 0)
                     {
                         return null ;
                     }

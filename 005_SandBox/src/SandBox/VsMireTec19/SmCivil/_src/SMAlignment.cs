@@ -1627,9 +1627,17 @@ namespace VellaVo.BCTools
                             double dEGrdO = (alp.EndPoint.Y - pviCur.Location.Y) / (alp.EndPoint.X - pviCur.Location.X) * 100.0;
                             double alDif = -1.0 * dEGrdI / ((dEGrdO - dEGrdI) / dLenV);
                             double alMstaV = (alDif + alp.StartPoint.X);
-                            double alRlElev = alv.GetElevationAt(alMstaV);
-                            elst.Add(new TypedValue((int)LispDataType.Double, alMstaV));
-                            elst.Add(new TypedValue((int)LispDataType.Double, alRlElev));
+                            if (alMstaV < alp.EndPoint.X)
+                            {
+                                double alRlElev = alv.GetElevationAt(alMstaV);
+                                elst.Add(new TypedValue((int)LispDataType.Double, alMstaV));
+                                elst.Add(new TypedValue((int)LispDataType.Double, alRlElev));
+                            }
+                            else
+                            {
+                                elst.Add(new TypedValue((int)LispDataType.Nil, false));
+                                elst.Add(new TypedValue((int)LispDataType.Nil, false));
+                            }
                             elst.Add(new TypedValue((int)LispDataType.Double, pviCur.Location.X));
                             elst.Add(new TypedValue((int)LispDataType.Double, pviCur.Location.Y));
                             elst.Add(new TypedValue((int)LispDataType.Double, alp.Length));

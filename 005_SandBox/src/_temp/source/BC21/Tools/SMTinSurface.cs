@@ -717,13 +717,13 @@ namespace VellaVo.BCTools
                     {
                         var tin = (Bricscad.Civil.TinVolumeSurface)Tx.GetObject(acadObjId, OpenMode.ForWrite);
                         tin.Style = enumValue;
-                        flag = false;
+                        flag = true;
                     }
                     else if (obj is Bricscad.Civil.Grading)
                     {
                         var tin = (Bricscad.Civil.Grading)Tx.GetObject(acadObjId, OpenMode.ForWrite);
                         tin.Style = enumValue;
-                        flag = false;
+                        flag = true;
                     }
                     else
                     {
@@ -995,6 +995,10 @@ namespace VellaVo.BCTools
                         bcObj.Name = strName;
                         bcObj.Description = strDesc;
                     }
+                    else
+                    {
+                        return false;
+                    }
 
                     Tx.Commit();
 
@@ -1095,6 +1099,10 @@ namespace VellaVo.BCTools
                         bcObj.MajorContoursColor = majorContoursColor;
                         bcObj.MinorContoursColor = minorContoursColor;
                     }
+                    else
+                    {
+                        return false;
+                    }
 
                     Tx.Commit();
                     return true;
@@ -1180,7 +1188,7 @@ namespace VellaVo.BCTools
 
                     Tx.Commit();
 
-                    if (pts == new Point3dCollection())
+                    if (pts.Count == 0)
                     {
                         return null;
                     }

@@ -458,7 +458,7 @@ namespace VellaVo.BCTools
 	    else
 		dEpsilon = Math.Pow(10.0, (double)(-1 - precision));
 
-	    double floor = Math.Floor(num);
+	    double floor = Math.Floor(num1);
 	    if (smEqual(num1, floor, dEpsilon))
 		return 0;
 	    else
@@ -760,6 +760,9 @@ namespace VellaVo.BCTools
 			}
 
 		    tr.Commit();
+
+		    if (hand == new Handle())
+			return null;
 
 		    return hand.ToString();
 		    }
