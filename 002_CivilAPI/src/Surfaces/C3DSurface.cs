@@ -232,13 +232,13 @@ namespace LorreZo
             string style;
             try
             {
-                baseSurfName = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
-                compSurfName = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(1)).Value);
-                baseLayer = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(2)).Value);
-                layer = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(3)).Value);
-                name = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(4)).Value);
-                description = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(5)).Value);
-                style = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(6)).Value);
+                baseSurfName = Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
+                compSurfName = Convert.ToString(((TypedValue)resBufArray.GetValue(1)).Value);
+                baseLayer = Convert.ToString(((TypedValue)resBufArray.GetValue(2)).Value);
+                layer = Convert.ToString(((TypedValue)resBufArray.GetValue(3)).Value);
+                name = Convert.ToString(((TypedValue)resBufArray.GetValue(4)).Value);
+                description = Convert.ToString(((TypedValue)resBufArray.GetValue(5)).Value);
+                style = Convert.ToString(((TypedValue)resBufArray.GetValue(6)).Value);
 
                 // Check style exists
                 string msg;
@@ -349,8 +349,8 @@ namespace LorreZo
 
             try
             {
-                baseSurfName = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
-                handle = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(1)).Value);
+                baseSurfName = Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
+                handle = Convert.ToString(((TypedValue)resBufArray.GetValue(1)).Value);
                 // check surface exists
                 if (!Exist(baseSurfName))
                 {
@@ -457,7 +457,7 @@ namespace LorreZo
             try
             {
                 //fill in DXF groupcode and value pairs.
-                surfaceName = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
+                surfaceName = Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
                 // check surface exists
                 if (!Exist(surfaceName))
                 {
@@ -479,7 +479,7 @@ namespace LorreZo
                     for (int i = 2; i < endLstIndex; i++)
                     {
                         // get handle string
-                        h = (string)Convert.ToString(((TypedValue)resBufArray.GetValue(i)).Value);
+                        h = Convert.ToString(((TypedValue)resBufArray.GetValue(i)).Value);
                         
                         long hval = Convert.ToInt64(h, 16);
                         Handle han = new Handle(hval);
