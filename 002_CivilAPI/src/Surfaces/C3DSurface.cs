@@ -288,8 +288,7 @@ namespace LorreZo
                         tinSurf.Layer = layer;
                         tinSurf.Description = description;
 
-                        string result_string = tinSurf.Handle.ToString();
-                        result = result_string;
+                        result = tinSurf.Handle.ToString();
                     }
                     catch
                     {
