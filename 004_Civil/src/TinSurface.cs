@@ -232,7 +232,7 @@ namespace VellaVo.BCTools
                     if (0 < res.Count)
                     {
                         ResultBuffer retval = new ResultBuffer();
-                        retval.Add(new TypedValue(5016)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListBegin)) ;
                         int i = 1;
                         foreach (Point3dCollection p3dc in res)
                         {
@@ -240,12 +240,12 @@ namespace VellaVo.BCTools
                             foreach (Point3d p in p3dc)
                             {
                                 if (i==1 || j!=1)
-                                {retval.Add(new TypedValue(5009, p));}
+                                {retval.Add(new TypedValue((int)LispDataType.Point3d, p));}
                                 j++ ;
                             }
                             i++ ;
                         }
-                        retval.Add(new TypedValue(5017)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListEnd)) ;
                         return retval;
 
                     } else {return null;}
@@ -446,12 +446,12 @@ namespace VellaVo.BCTools
                     tr.Commit() ;
                     //// Creates result buffer
                         ResultBuffer retval = new ResultBuffer();
-                        retval.Add(new TypedValue(5016)) ;
-                        retval.Add(new TypedValue(5001, mnrInt)) ;
-                        retval.Add(new TypedValue(5003, mnrColor)) ;
-                        retval.Add(new TypedValue(5001, mjrInt)) ;
-                        retval.Add(new TypedValue(5003, mjrColor)) ;
-                        retval.Add(new TypedValue(5017)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListBegin)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Double, mnrInt)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Int16, mnrColor)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Double, mjrInt)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Int16, mjrColor)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListEnd)) ;
                         return retval;
                 }
 
@@ -540,10 +540,10 @@ namespace VellaVo.BCTools
                     //// Creates result buffer
 
                         ResultBuffer retval = new ResultBuffer();
-                        retval.Add(new TypedValue(5016)) ;
-                        retval.Add(new TypedValue(5005, nm)) ;
-                        retval.Add(new TypedValue(5005, ds)) ;
-                        retval.Add(new TypedValue(5017)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListBegin)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Text, nm)) ;
+                        retval.Add(new TypedValue((int)LispDataType.Text, ds)) ;
+                        retval.Add(new TypedValue((int)LispDataType.ListEnd)) ;
                         return retval;
                 }
             }
@@ -762,12 +762,12 @@ namespace VellaVo.BCTools
                         ResultBuffer retval = new ResultBuffer();
                         if (0 < res.Count)
                         {
-                            retval.Add(new TypedValue(5016)) ;
+                            retval.Add(new TypedValue((int)LispDataType.ListBegin)) ;
                             foreach (Point3d p3 in res)
                             {
-                                retval.Add(new TypedValue(5009, p3)) ;
+                                retval.Add(new TypedValue((int)LispDataType.Point3d, p3)) ;
                             }
-                            retval.Add(new TypedValue(5017)) ;
+                            retval.Add(new TypedValue((int)LispDataType.ListEnd)) ;
                         }
                         return retval;
                 }
