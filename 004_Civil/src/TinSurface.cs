@@ -970,7 +970,7 @@ namespace VellaVo.BCTools
 
                     Utils.AddToModelSpace(new Entity[1]{tSurf});
 
-                    tr.AddNewlyCreatedDBObject((DBObject) tSurf, true) ;
+                    tr.AddNewlyCreatedDBObject(tSurf, true) ;
 
                     string id = tSurf.Handle.ToString() ;
 
