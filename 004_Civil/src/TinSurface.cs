@@ -840,11 +840,11 @@ namespace VellaVo.BCTools
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction() )
                 {
 
-                    TypedValue[] typedValue1 = new TypedValue[1]
+                    TypedValue[] tinFilterList = new TypedValue[1]
                     {
                         new TypedValue(0, "BSYSCVDBTINSURFACE")
                     };
-                    SelectionFilter selectionFilter =   new SelectionFilter(typedValue1);
+                    SelectionFilter selectionFilter =   new SelectionFilter(tinFilterList);
 
                     PromptSelectionResult all = ed.SelectAll(selectionFilter) ;
 
@@ -861,11 +861,11 @@ namespace VellaVo.BCTools
                     }
 
 
-                    TypedValue[] typedValue2 = new TypedValue[1]
+                    TypedValue[] volumeFilterList = new TypedValue[1]
                     {
                         new TypedValue(0, "BSYSCVDBTINVOLUMESURFACE")
                     };
-                    selectionFilter =   new SelectionFilter(typedValue2);
+                    selectionFilter =   new SelectionFilter(volumeFilterList);
 
                     all = ed.SelectAll(selectionFilter) ;
 
@@ -1128,7 +1128,7 @@ namespace VellaVo.BCTools
             Bricscad.ApplicationServices.Document doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             TD.Database db = doc.Database;
             string Sh = Convert.ToString( ((TypedValue)(arr.GetValue(0))).Value) ;
-            string Tin = Convert.ToString( ((TypedValue)(arr.GetValue(1))).Value) ;
+            string ShPl = Convert.ToString( ((TypedValue)(arr.GetValue(1))).Value) ;
 
             try 
             {
@@ -1140,7 +1140,7 @@ namespace VellaVo.BCTools
                     ObjectId id = db.GetObjectId(false, h, 0) ;
 
 
-                    iH = Convert.ToInt64(Tin, 16) ;
+                    iH = Convert.ToInt64(ShPl, 16) ;
                     Handle hh = new Handle(iH) ;
                     ObjectId idPl = db.GetObjectId(false, hh, 0) ;
 
