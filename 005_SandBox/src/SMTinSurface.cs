@@ -40,8 +40,8 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -109,14 +109,14 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != 5009)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -190,20 +190,20 @@ namespace VellaVo.BCTools
             }
 
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5016)
+            if (argValues[1].TypeCode != 5016)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
                 return null;
             }
-            if (textArray1[intEndIndex].TypeCode != 5017)
+            if (argValues[intEndIndex].TypeCode != 5017)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(intEndIndex)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
@@ -212,7 +212,7 @@ namespace VellaVo.BCTools
 
             for (int i = intStartIndex; i < intEndIndex; i = i + 1)
             {
-                if (textArray1[i].TypeCode != 5009)
+                if (argValues[i].TypeCode != 5009)
                 {
                     string argType = Convert.ToString(((TypedValue)args.GetValue(i)).Value);
                     ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -323,26 +323,26 @@ namespace VellaVo.BCTools
             }
 
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[2].TypeCode != 5016)
+            if (argValues[2].TypeCode != 5016)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
                 return null;
             }
-            if (textArray1[intEndIndex].TypeCode != 5017)
+            if (argValues[intEndIndex].TypeCode != 5017)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(intEndIndex)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
@@ -351,7 +351,7 @@ namespace VellaVo.BCTools
 
             for (int i = intStartIndex; i < intEndIndex; i = i + 1)
             {
-                if (textArray1[i].TypeCode != 5005)
+                if (argValues[i].TypeCode != 5005)
                 {
                     string argType = Convert.ToString(((TypedValue)args.GetValue(i)).Value);
                     ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -445,14 +445,14 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -537,32 +537,32 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[3].TypeCode != 5005)
+            if (argValues[3].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[4].TypeCode != 5005)
+            if (argValues[4].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -670,14 +670,14 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5003)
+            if (argValues[1].TypeCode != 5003)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: int {argType} ");
@@ -771,8 +771,8 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -874,8 +874,8 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -951,20 +951,20 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1040,32 +1040,32 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5001)
+            if (argValues[1].TypeCode != 5001)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (textArray1[2].TypeCode != 5001)
+            if (argValues[2].TypeCode != 5001)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (textArray1[3].TypeCode != 5003)
+            if (argValues[3].TypeCode != 5003)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (textArray1[4].TypeCode != 5003)
+            if (argValues[4].TypeCode != 5003)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
@@ -1142,20 +1142,20 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != 5009)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
                 return null;
             }
-            if (textArray1[2].TypeCode != 5009)
+            if (argValues[2].TypeCode != 5009)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -1244,8 +1244,8 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1357,20 +1357,20 @@ namespace VellaVo.BCTools
                 return null;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (textArray1[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1442,14 +1442,14 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != 5009)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -1519,14 +1519,14 @@ namespace VellaVo.BCTools
                 return false;
             }
 
-            TypedValue[] textArray1 = resBuf.AsArray();
-            if (textArray1[0].TypeCode != 5005)
+            TypedValue[] argValues = resBuf.AsArray();
+            if (argValues[0].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (textArray1[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != 5005)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
