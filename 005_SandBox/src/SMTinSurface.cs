@@ -260,22 +260,22 @@ namespace VellaVo.BCTools
                     {
                         ResultBuffer resBuffer = new ResultBuffer();
                         resBuffer.Add(new TypedValue(5016));
-                        int a = 1;
+                        int segmentNo = 1;
 
                         foreach (var itemList in getList)
                         {
-                            int b = 1;
+                            int pointNo = 1;
                             foreach (Point3d item in itemList)
                             {
-                                if (a == 1 || b != 1)
+                                if (segmentNo == 1 || pointNo != 1)
                                 {
                                     resBuffer.Add(new TypedValue(5001, item.X));
                                     resBuffer.Add(new TypedValue(5001, item.Y));
                                     resBuffer.Add(new TypedValue(5001, item.Z));
                                 }
-                                b++;
+                                pointNo++;
                             }
-                            a++;
+                            segmentNo++;
 
                         }
                         resBuffer.Add(new TypedValue(5017));
