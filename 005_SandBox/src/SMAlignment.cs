@@ -736,7 +736,7 @@ namespace VellaVo.BCTools
                     Double valOff = System.Convert.ToDouble(((TypedValue)lbfr.GetValue(2)).Value);
 
                     Point2d p2dOut = new Point2d();
-                    bool isBad2dOut = false;
+                    bool isGood2dOut = false;
 
                     ObjectId id = db.GetObjectId(false, hn, 0);
                     DBObject dbobj = tr.GetObject(id, OpenMode.ForRead);
@@ -760,7 +760,7 @@ namespace VellaVo.BCTools
                         if (valOff == 0.0d)
                         {
                             p2dOut = p2dOut2;
-                            isBad2dOut = true;
+                            isGood2dOut = true;
                         }
                         else
                         {
@@ -779,14 +779,14 @@ namespace VellaVo.BCTools
 
                             Point3d p3dOut = SMPoints.Polar(curPt, (curStartAngle - SMMath.DTR(90)), valOff);
                             p2dOut = new Point2d(p3dOut.X, p3dOut.Y);
-                            isBad2dOut = true;
+                            isGood2dOut = true;
                         }
 
                     }
 
 
                     tr.Commit();
-                    if (isBad2dOut == false)
+                    if (isGood2dOut == false)
                     {
                         return null;
                     }
