@@ -352,8 +352,8 @@ namespace VellaVo.BCTools
 	    double s = (m - Fix(m, 0)) * 60;
 	    m = Fix(m, 0);
 
-	    int aUREC = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("AUPREC");
-	    if (aUREC == 0)
+	    int auprec = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("AUPREC");
+	    if (auprec == 0)
 		{
 		if (30 <= m)
 		    return DTR(d + 1);
@@ -361,7 +361,7 @@ namespace VellaVo.BCTools
 		    return DTR(d);
 		}
 
-	    if (aUREC <= 2)
+	    if (auprec <= 2)
 		{
 		if (30 <= s)
 		    m++;
@@ -373,9 +373,9 @@ namespace VellaVo.BCTools
 		return DTR(d + (m / 60));
 		}
 
-	    if (3 == aUREC)
-		aUREC = 4;
-	    return DTR(d + (m + Round(s, aUREC - 4) / 60) / 60);
+	    if (3 == auprec)
+		auprec = 4;
+	    return DTR(d + (m + Round(s, auprec - 4) / 60) / 60);
 	    }
 
     #endregion Angle
