@@ -41,7 +41,7 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -110,13 +110,13 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != (int)LispDataType.Point3d)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -191,19 +191,19 @@ namespace VellaVo.BCTools
 
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5016)
+            if (argValues[1].TypeCode != (int)LispDataType.ListBegin)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
                 return null;
             }
-            if (argValues[intEndIndex].TypeCode != 5017)
+            if (argValues[intEndIndex].TypeCode != (int)LispDataType.ListEnd)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(intEndIndex)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
@@ -212,7 +212,7 @@ namespace VellaVo.BCTools
 
             for (int i = intStartIndex; i < intEndIndex; i = i + 1)
             {
-                if (argValues[i].TypeCode != 5009)
+                if (argValues[i].TypeCode != (int)LispDataType.Point3d)
                 {
                     string argType = Convert.ToString(((TypedValue)args.GetValue(i)).Value);
                     ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -259,7 +259,7 @@ namespace VellaVo.BCTools
                     if (getList != null)
                     {
                         ResultBuffer resBuffer = new ResultBuffer();
-                        resBuffer.Add(new TypedValue(5016));
+                        resBuffer.Add(new TypedValue((int)LispDataType.ListBegin));
                         int segmentNo = 1;
 
                         foreach (var itemList in getList)
@@ -269,16 +269,16 @@ namespace VellaVo.BCTools
                             {
                                 if (segmentNo == 1 || pointNo != 1)
                                 {
-                                    resBuffer.Add(new TypedValue(5001, item.X));
-                                    resBuffer.Add(new TypedValue(5001, item.Y));
-                                    resBuffer.Add(new TypedValue(5001, item.Z));
+                                    resBuffer.Add(new TypedValue((int)LispDataType.Double, item.X));
+                                    resBuffer.Add(new TypedValue((int)LispDataType.Double, item.Y));
+                                    resBuffer.Add(new TypedValue((int)LispDataType.Double, item.Z));
                                 }
                                 pointNo++;
                             }
                             segmentNo++;
 
                         }
-                        resBuffer.Add(new TypedValue(5017));
+                        resBuffer.Add(new TypedValue((int)LispDataType.ListEnd));
                         return resBuffer;
                     }
                     else
@@ -324,25 +324,25 @@ namespace VellaVo.BCTools
 
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[2].TypeCode != 5016)
+            if (argValues[2].TypeCode != (int)LispDataType.ListBegin)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
                 return null;
             }
-            if (argValues[intEndIndex].TypeCode != 5017)
+            if (argValues[intEndIndex].TypeCode != (int)LispDataType.ListEnd)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(intEndIndex)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: listp {argType} ");
@@ -351,7 +351,7 @@ namespace VellaVo.BCTools
 
             for (int i = intStartIndex; i < intEndIndex; i = i + 1)
             {
-                if (argValues[i].TypeCode != 5005)
+                if (argValues[i].TypeCode != (int)LispDataType.Text)
                 {
                     string argType = Convert.ToString(((TypedValue)args.GetValue(i)).Value);
                     ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -446,13 +446,13 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -538,31 +538,31 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[3].TypeCode != 5005)
+            if (argValues[3].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[4].TypeCode != 5005)
+            if (argValues[4].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -671,13 +671,13 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5003)
+            if (argValues[1].TypeCode != (int)LispDataType.Int16)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: int {argType} ");
@@ -772,7 +772,7 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -831,12 +831,12 @@ namespace VellaVo.BCTools
 
                     //Create Resultbuffer to return values to lisp
                     ResultBuffer resBuffer = new ResultBuffer();
-                    resBuffer.Add(new TypedValue(5016));
-                    resBuffer.Add(new TypedValue(5001, dblMinorContoursInterval));
-                    resBuffer.Add(new TypedValue(5003, usMinorContoursColor));
-                    resBuffer.Add(new TypedValue(5001, dblMajorContoursInterval));
-                    resBuffer.Add(new TypedValue(5003, usMajorContoursColor));
-                    resBuffer.Add(new TypedValue(5017));
+                    resBuffer.Add(new TypedValue((int)LispDataType.ListBegin));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Double, dblMinorContoursInterval));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Int16, usMinorContoursColor));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Double, dblMajorContoursInterval));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Int16, usMajorContoursColor));
+                    resBuffer.Add(new TypedValue((int)LispDataType.ListEnd));
                     return resBuffer;
                 }
             }
@@ -875,7 +875,7 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -909,10 +909,10 @@ namespace VellaVo.BCTools
 
                     //Create Resultbuffer to return values to lisp
                     ResultBuffer resBuffer = new ResultBuffer();
-                    resBuffer.Add(new TypedValue(5016));
-                    resBuffer.Add(new TypedValue(5005, strName));
-                    resBuffer.Add(new TypedValue(5005, strDesc));
-                    resBuffer.Add(new TypedValue(5017));
+                    resBuffer.Add(new TypedValue((int)LispDataType.ListBegin));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Text, strName));
+                    resBuffer.Add(new TypedValue((int)LispDataType.Text, strDesc));
+                    resBuffer.Add(new TypedValue((int)LispDataType.ListEnd));
                     return resBuffer;
                 }
             }
@@ -952,19 +952,19 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1041,31 +1041,31 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5001)
+            if (argValues[1].TypeCode != (int)LispDataType.Double)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (argValues[2].TypeCode != 5001)
+            if (argValues[2].TypeCode != (int)LispDataType.Double)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (argValues[3].TypeCode != 5003)
+            if (argValues[3].TypeCode != (int)LispDataType.Int16)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
                 return false;
             }
-            if (argValues[4].TypeCode != 5003)
+            if (argValues[4].TypeCode != (int)LispDataType.Int16)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: numberp {argType} ");
@@ -1143,19 +1143,19 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != (int)LispDataType.Point3d)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
                 return null;
             }
-            if (argValues[2].TypeCode != 5009)
+            if (argValues[2].TypeCode != (int)LispDataType.Point3d)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -1198,12 +1198,12 @@ namespace VellaVo.BCTools
 
                     if (0 < pts.Count)
                     {
-                        resBuffer.Add(new TypedValue(5016));
+                        resBuffer.Add(new TypedValue((int)LispDataType.ListBegin));
                         foreach (Point3d item in pts)
                         {
-                            resBuffer.Add(new TypedValue(5009, item));
+                            resBuffer.Add(new TypedValue((int)LispDataType.Point3d, item));
                         }
-                        resBuffer.Add(new TypedValue(5017));
+                        resBuffer.Add(new TypedValue((int)LispDataType.ListEnd));
                     }
                     return resBuffer;
                 }
@@ -1245,7 +1245,7 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1358,19 +1358,19 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return null;
             }
-            if (argValues[2].TypeCode != 5005)
+            if (argValues[2].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
@@ -1443,13 +1443,13 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5009)
+            if (argValues[1].TypeCode != (int)LispDataType.Point3d)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: Point3d {argType} ");
@@ -1520,13 +1520,13 @@ namespace VellaVo.BCTools
             }
 
             TypedValue[] argValues = resBuf.AsArray();
-            if (argValues[0].TypeCode != 5005)
+            if (argValues[0].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
                 return false;
             }
-            if (argValues[1].TypeCode != 5005)
+            if (argValues[1].TypeCode != (int)LispDataType.Text)
             {
                 string argType = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                 ed.WriteMessage($"\n; error: bad argument type: stringp {argType} ");
