@@ -656,7 +656,7 @@ namespace VellaVo.ACADTools
 
             
 
-            double x = (double)height;
+            double x = height;
             string unit_type = GetDwg("UnitType", "Feet");
             if (unit_type == "Feet")
             {
