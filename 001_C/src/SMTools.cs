@@ -645,28 +645,28 @@ namespace VellaVo.ACADTools
         
             // 0 next to CVPORT means modelspace is active (1, 1,2, 3 ...means some sort of viewport is active)
             int tilemode = (short)Application.GetSystemVariable("TILEMODE");
-            int cYPort = (short)Application.GetSystemVariable("CVPORT");
+            int cvPort = (short)Application.GetSystemVariable("CVPORT");
 
             // add an extra text style 
             bool isNotAnnotative = styleAn(name);
-            if ((tilemode == 0) && (1 == cYPort) && (!isNotAnnotative))
+            if ((tilemode == 0) && (1 == cvPort) && (!isNotAnnotative))
             {
                 styleNameForPS = name + "-PS";
             }
 
             
 
-            double x = height;
+            double heightForPS = height;
             string unit_type = GetDwg("UnitType", "Feet");
             if (unit_type == "Feet")
             {
-                x = height;
+                heightForPS = height;
                 if (isAnnotative == false)
                     height *= horizScale;  // only applies to non-annotative
             }
             else
             {
-                x = height * 0.0254;
+                heightForPS = height * 0.0254;
                 if (isAnnotative == false)
                     height = height * horizScale * 0.0254;
                 else
@@ -764,7 +764,7 @@ namespace VellaVo.ACADTools
                             tt.UpgradeOpen();
 
                             tstr.FileName = font;
-                            tstr.TextSize = x;
+                            tstr.TextSize = heightForPS;
                             if (isAnnotative == true)
                                 tstr.Annotative = AnnotativeStates.True;
                             else
@@ -784,7 +784,7 @@ namespace VellaVo.ACADTools
                             TextStyleTableRecord tstr = new TextStyleTableRecord();
                             tstr.Name = styleNameForPS;
                             tstr.FileName = font;
-                            tstr.TextSize = x;
+                            tstr.TextSize = heightForPS;
                             if (isAnnotative == true)
                                 tstr.Annotative = AnnotativeStates.True;
                             else
