@@ -663,8 +663,7 @@ namespace VellaVo.ACADTools
             {
                 if (20.1 <= acadVer)
                 {
-                    string path2 = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("STARTINFOLDER");
-                    desktopPath = path2;
+                    desktopPath = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("STARTINFOLDER");
                 }
                 else
                 {
