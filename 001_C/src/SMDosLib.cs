@@ -2185,7 +2185,6 @@ namespace VellaVo.ACADTools
             if (1 == iCount)
             {
                 // OK only
-                string st1 = saArg[0];
                 MessageBoxManager.OK = saArg[0];
 
                 msgButtons = MessageBoxButtons.OK;

@@ -112,7 +112,6 @@ namespace VellaVo.ACADTools {
             i++;
 
             if (1 == buttonConfig) {
-                string singleButtonText = buttonText[0];
                 MessageBoxManager.OK = buttonText[0];
                 buttonsMessageBox = MessageBoxButtons.OK;
             } else if (2 == buttonConfig) {
