@@ -513,20 +513,20 @@ namespace VellaVo.ACADTools {
             int numFilesFound = 0;
 
             try {
-                String[] files1 = Directory.GetFiles(path, fileSpecInp, System.IO.SearchOption.TopDirectoryOnly);
+                String[] files = Directory.GetFiles(path, fileSpecInp, System.IO.SearchOption.TopDirectoryOnly);
 
-                numFilesFound = files1.Length;
+                numFilesFound = files.Length;
 
                 if (numFilesFound > 0) {
-                    Array.Sort(files1);
-                    int nn = files1.Length;
+                    Array.Sort(files);
+                    int nn = files.Length;
                     lispResbuf.Add(new TypedValue((int)LispDataType.ListBegin));
 
                     for (int ii = 0; ii < nn; ii++) {
-                        String S1 = (String)files1.GetValue(ii);
+                        String filename = (String)files.GetValue(ii);
 
-                        S1 = Path.GetFileName(S1);
-                        lispResbuf.Add(new TypedValue((int)(LispDataType.Text), S1));
+                        filename = Path.GetFileName(filename);
+                        lispResbuf.Add(new TypedValue((int)(LispDataType.Text), filename));
                     }
                     lispResbuf.Add(new TypedValue((int)LispDataType.ListEnd));
                     return lispResbuf;
@@ -618,8 +618,8 @@ namespace VellaVo.ACADTools {
             Array resArray = null;
             TypedValue[] arguments = null;
             int option = -1;
-            bool flag = false;
-            int gg = 0;
+            bool setOption = false;
+            int numArgs = 0;
 
             if (resBuf == null) {
                 ParsePath("");
@@ -627,14 +627,14 @@ namespace VellaVo.ACADTools {
             } else {
                 resArray = resBuf.AsArray();
                 arguments = resBuf.AsArray();
-                gg = resArray.Length;
+                numArgs = resArray.Length;
 
-                if (gg > 2) {
+                if (numArgs > 2) {
                     ed.WriteMessage("\n; error: too many arguments ");
                     return null;
                 }
 
-                if (gg == 1 || gg == 2) {
+                if (numArgs == 1 || numArgs == 2) {
                     if (arguments[0].TypeCode != (short)LispDataType.Text) {
                         string dumpText = System.Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
                         ed.WriteMessage("\n; error: bad argument type: stringp " + dumpText + " ");
@@ -650,7 +650,7 @@ namespace VellaVo.ACADTools {
                     }
                 }
 
-                if (gg == 2) {
+                if (numArgs == 2) {
                     if (arguments[1].TypeCode != (short)LispDataType.Int16) {
                         string dumpText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                         ed.WriteMessage("\n; error: bad argument type: fixnump: \"" + dumpText + "\" ");
@@ -658,7 +658,7 @@ namespace VellaVo.ACADTools {
                     }
                     string optionText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                     option = System.Convert.ToInt16(optionText);
-                    flag = true;
+                    setOption = true;
                     if (option < -1 || option > 15) {
                         string dumpText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                         ed.WriteMessage("\n; error: bad argument value: bit mode: \"" + dumpText + "\" ");
@@ -683,7 +683,7 @@ namespace VellaVo.ACADTools {
                                 fileAttributes = RemoveAttribute(fileAttributes, FileAttributes.NotContentIndexed);
                             }
 
-                            if (!flag) {
+                            if (!setOption) {
                                 if (FileAttributes.Directory == fileAttributes) {
                                     option = 0;
                                 } else if ((FileAttributes.ReadOnly | FileAttributes.Directory) == fileAttributes) {
@@ -790,7 +790,7 @@ namespace VellaVo.ACADTools {
                     dirAttributes = RemoveAttribute(dirAttributes, FileAttributes.NotContentIndexed);
                 }
 
-                if (!flag) {
+                if (!setOption) {
                     if (FileAttributes.Directory == dirAttributes) {
                         option = 0;
                     } else if ((FileAttributes.ReadOnly | FileAttributes.Directory) == dirAttributes) {
@@ -878,10 +878,10 @@ namespace VellaVo.ACADTools {
                     }
                 }
 
-                String dirname_1 = Path.GetFileName(Path.GetDirectoryName(filespec));
+                String specDirname = Path.GetFileName(Path.GetDirectoryName(filespec));
                 lispResbuf.Add(new TypedValue((int)LispDataType.ListBegin));
                 lispResbuf.Add(new TypedValue((int)LispDataType.ListBegin));
-                lispResbuf.Add(new TypedValue((int)LispDataType.Text, dirname_1));
+                lispResbuf.Add(new TypedValue((int)LispDataType.Text, specDirname));
                 lispResbuf.Add(new TypedValue((int)LispDataType.Int16, option));
                 lispResbuf.Add(new TypedValue((int)LispDataType.DottedPair));
                 lispResbuf.Add(new TypedValue((int)LispDataType.ListEnd));
@@ -980,8 +980,8 @@ namespace VellaVo.ACADTools {
             TypedValue[] arguments = null;
 
             int option = -1;
-            bool flag = false;
-            int gg = 0;
+            bool setOption = false;
+            int numArgs = 0;
 
             if (resBuf == null)
             {
@@ -993,15 +993,15 @@ namespace VellaVo.ACADTools {
             {
                 resArray = resBuf.AsArray();
                 arguments = resBuf.AsArray();
-                gg = resArray.Length;
+                numArgs = resArray.Length;
 
-                if (gg > 2)
+                if (numArgs > 2)
                 {
                     ed.WriteMessage("\n; error: too many arguments ");
                     return null;
                 }
 
-                if (gg == 1 || gg == 2)
+                if (numArgs == 1 || numArgs == 2)
                 {
                     if (arguments[0].TypeCode != (short)LispDataType.Text)
                     {
@@ -1016,7 +1016,7 @@ namespace VellaVo.ACADTools {
                     fileSpecInp = txtFileSpec;
                 }
 
-                if (gg == 2)
+                if (numArgs == 2)
                 {
                     if (arguments[1].TypeCode != (short)LispDataType.Int16)
                     {
@@ -1024,9 +1024,9 @@ namespace VellaVo.ACADTools {
                         ed.WriteMessage("\n; error: bad argument type: fixnump: \"" + dumpText + "\" ");
                         return null;
                     }
-                    string dumpText2 = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
-                    option = System.Convert.ToInt16(dumpText2);
-                    flag = true;
+                    string optionText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
+                    option = System.Convert.ToInt16(optionText);
+                    setOption = true;
                     if (option < -1 || option > 15)
                     {
                         string dumpText = System.Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
@@ -1037,16 +1037,16 @@ namespace VellaVo.ACADTools {
             }
 
             try {
-                String[] files1 = Directory.GetFiles(filespec, fileSpecInp, System.IO.SearchOption.TopDirectoryOnly);
+                String[] files = Directory.GetFiles(filespec, fileSpecInp, System.IO.SearchOption.TopDirectoryOnly);
 
-                if (files1.Length > 0) {
+                if (files.Length > 0) {
 
-                    Array.Sort(files1);
-                    int nn = files1.Length;
+                    Array.Sort(files);
+                    int nn = files.Length;
                     lispResbuf.Add(new TypedValue((int)LispDataType.ListBegin));
 
                     for (int ii = 0; ii < nn; ii++) {
-                        String filename = (String)files1.GetValue(ii);
+                        String filename = (String)files.GetValue(ii);
                         filename = Path.GetFileName(filename);
                         String filenameFullPath = filespec + "\\" + filename;
                         FileAttributes fileAttributes = File.GetAttributes(filenameFullPath);
@@ -1056,7 +1056,7 @@ namespace VellaVo.ACADTools {
                             fileAttributes = RemoveAttribute(fileAttributes, FileAttributes.NotContentIndexed);
                         }
 
-                        if (!flag) {
+                        if (!setOption) {
                             if (FileAttributes.Normal == fileAttributes) {
                                 option = 0;
                             } else if (FileAttributes.ReadOnly == fileAttributes) {
@@ -1191,7 +1191,7 @@ namespace VellaVo.ACADTools {
 
             Array resArray = null;
             TypedValue[] arguments = null;
-            int gg = 0;
+            int numArgs = 0;
 
             if (resBuf == null) {
                 ed.WriteMessage("\n; error: too few arguments ");
@@ -1199,9 +1199,9 @@ namespace VellaVo.ACADTools {
             } else {
                 resArray = resBuf.AsArray();
                 arguments = resBuf.AsArray();
-                gg = resArray.Length;
+                numArgs = resArray.Length;
 
-                if (gg > 2) {
+                if (numArgs > 2) {
                     ed.WriteMessage("\n; error: too many arguments ");
                     return false;
                 }
@@ -1356,18 +1356,18 @@ namespace VellaVo.ACADTools {
             ;
             dlr = dl.ShowDialog();
             if (dlr == System.Windows.Forms.DialogResult.OK) {
-                String[] files1 = dl.FileNames;
-                Array.Sort(files1);
-                int nn = files1.Length;
+                String[] files = dl.FileNames;
+                Array.Sort(files);
+                int nn = files.Length;
                 if (nn > 0) {
                     lispResbuf.Add(new TypedValue((int)LispDataType.ListBegin));
-                    String file1 = (String)files1.GetValue(0);
-                    String dirName = Path.GetDirectoryName(file1) + "\\";
+                    String firstFile = (String)files.GetValue(0);
+                    String dirName = Path.GetDirectoryName(firstFile) + "\\";
                     lispResbuf.Add(new TypedValue((int)(LispDataType.Text), dirName));
                     for (int ii = 0; ii < nn; ii++) {
-                        String file1Name = (String)files1.GetValue(ii);
-                        file1Name = Path.GetFileName(file1Name);
-                        lispResbuf.Add(new TypedValue((int)(LispDataType.Text), file1Name));
+                        String filename = (String)files.GetValue(ii);
+                        filename = Path.GetFileName(filename);
+                        lispResbuf.Add(new TypedValue((int)(LispDataType.Text), filename));
                     }
                     lispResbuf.Add(new TypedValue((int)LispDataType.ListEnd));
                 }
@@ -1436,45 +1436,45 @@ namespace VellaVo.ACADTools {
             }
             
             try {
-                String[] files1 = Directory.GetFiles(fromPath, fromFileSpec, System.IO.SearchOption.TopDirectoryOnly);
-                if (files1.Length == 1 || (files1.Length > 1 && toFileSpec == "")) {
-                    Array.Sort(files1);
-                    int NBF = files1.Length;
+                String[] files = Directory.GetFiles(fromPath, fromFileSpec, System.IO.SearchOption.TopDirectoryOnly);
+                if (files.Length == 1 || (files.Length > 1 && toFileSpec == "")) {
+                    Array.Sort(files);
+                    int NBF = files.Length;
 
                     for (int i = 0; i < NBF; i++) {
                         //Approach1: Copy
                         String fullPathSource = "", filenameTarget = "";
-                        String filenameSource = (String)files1.GetValue(i);
-                        String filename2 = Path.GetFileName(filenameSource);
+                        String filenameSource = (String)files.GetValue(i);
+                        String sourceName = Path.GetFileName(filenameSource);
                         if ("" == toFileSpec) {
-                            filenameTarget = filename2;
+                            filenameTarget = sourceName;
                             fullPathSource = toPath + @"\" + filenameTarget;
                         } else {
                             filenameTarget = toFileSpec;
                             fullPathSource = toPath + @"\" + filenameTarget;
                         }
                         Directory.CreateDirectory(@toPath);
-                        DateTime dt1 = File.GetCreationTime((String)files1.GetValue(i));
-                        DateTime dt2 = File.GetLastWriteTime((String)files1.GetValue(i));
-                        File.Copy((String)files1.GetValue(i), fullPathSource, true);
-                        File.SetCreationTime(fullPathSource, dt1);
-                        File.SetLastWriteTime(fullPathSource, dt2);
+                        DateTime sourceCreated = File.GetCreationTime((String)files.GetValue(i));
+                        DateTime sourceModified = File.GetLastWriteTime((String)files.GetValue(i));
+                        File.Copy((String)files.GetValue(i), fullPathSource, true);
+                        File.SetCreationTime(fullPathSource, sourceCreated);
+                        File.SetLastWriteTime(fullPathSource, sourceModified);
 
-                        String[] files2 = Directory.GetFiles( toPath , filenameTarget,  System.IO.SearchOption.TopDirectoryOnly);
-                        if(files2.Length != 1){
+                        String[] targetFiles = Directory.GetFiles( toPath , filenameTarget,  System.IO.SearchOption.TopDirectoryOnly);
+                        if(targetFiles.Length != 1){
                             return false;
                         }
 
-                        DirectoryInfo di3 = new DirectoryInfo(fromPath + @"\");
-                        FileInfo[] rs3 = di3.GetFiles(filename2, System.IO.SearchOption.TopDirectoryOnly);
-                        FileInfo f3 = rs3[0];
+                        DirectoryInfo sourceDir = new DirectoryInfo(fromPath + @"\");
+                        FileInfo[] sourceInfos = sourceDir.GetFiles(sourceName, System.IO.SearchOption.TopDirectoryOnly);
+                        FileInfo sourceInfo = sourceInfos[0];
 
-                        DirectoryInfo di4 = new DirectoryInfo(toPath + @"\");
-                        FileInfo[] rs4 = di4.GetFiles(filenameTarget, System.IO.SearchOption.TopDirectoryOnly);
-                        FileInfo f4 = rs4[0];
+                        DirectoryInfo targetDir = new DirectoryInfo(toPath + @"\");
+                        FileInfo[] targetInfos = targetDir.GetFiles(filenameTarget, System.IO.SearchOption.TopDirectoryOnly);
+                        FileInfo targetInfo = targetInfos[0];
 
-                        if (f4.Exists) {
-                            if (f3.Length != f4.Length || Math.Abs((f3.LastWriteTime - f4.LastWriteTime).TotalSeconds) > 2) {
+                        if (targetInfo.Exists) {
+                            if (sourceInfo.Length != targetInfo.Length || Math.Abs((sourceInfo.LastWriteTime - targetInfo.LastWriteTime).TotalSeconds) > 2) {
                                 return false;
                             }
                         } else {
@@ -1534,16 +1534,16 @@ namespace VellaVo.ACADTools {
             fromFileSpec = txtFileSpec;     // separate path and filespec
 
             try {
-                String[] files1 = Directory.GetFiles(fromPath, fromFileSpec, System.IO.SearchOption.TopDirectoryOnly);
+                String[] files = Directory.GetFiles(fromPath, fromFileSpec, System.IO.SearchOption.TopDirectoryOnly);
 
-                if (files1.Length == 1 || files1.Length > 1) {
+                if (files.Length == 1 || files.Length > 1) {
 
-                    Array.Sort(files1);
+                    Array.Sort(files);
 
-                    int NBF = files1.Length;
+                    int NBF = files.Length;
 
                     for (int i = 0; i < NBF; i++) {
-                        String filenameSource = (String)files1.GetValue(i);
+                        String filenameSource = (String)files.GetValue(i);
                         try {
                             File.Delete(filenameSource);
                             bResult = true;
