@@ -42,7 +42,7 @@ namespace VellaVo.ACADTools {
             String msg = "";
             String title = "";
             int numArgs = 0;
-            bool ignoreDefaultButton = false;
+            bool useDefaultButton = false;
             DialogResult msgbResponse = DialogResult.None;
             MessageBoxButtons buttonsMessageBox = MessageBoxButtons.YesNo;
             MessageBoxIcon iconMessageBox = MessageBoxIcon.None;
@@ -87,18 +87,18 @@ namespace VellaVo.ACADTools {
                 return -1;
             }
 
-            int buttonConfig = 0;
+            int buttonCount = 0;
             int i = 3;
             string[] buttonText ={ "1", "2", "3" };
             while (arguments[i].TypeCode == (short)LispDataType.Text) {
                 string dumpText = Convert.ToString(((TypedValue)resArray.GetValue(i)).Value);
-                if (buttonConfig < buttonText.Length)
-                    buttonText[buttonConfig] = dumpText;
-                buttonConfig++;
+                if (buttonCount < buttonText.Length)
+                    buttonText[buttonCount] = dumpText;
+                buttonCount++;
                 i++;
             }
 
-            if (3 < buttonConfig) {
+            if (3 < buttonCount) {
                 ed.WriteMessage("\n; error: too many buttons defined: max = 3 ");
                 return -1;
             }
@@ -111,14 +111,14 @@ namespace VellaVo.ACADTools {
 
             i++;
 
-            if (1 == buttonConfig) {
+            if (1 == buttonCount) {
                 MessageBoxManager.OK = buttonText[0];
                 buttonsMessageBox = MessageBoxButtons.OK;
-            } else if (2 == buttonConfig) {
+            } else if (2 == buttonCount) {
                 MessageBoxManager.Yes = buttonText[0];
                 MessageBoxManager.No = buttonText[1];
                 buttonsMessageBox = MessageBoxButtons.YesNo;
-            } else if (3 == buttonConfig) {
+            } else if (3 == buttonCount) {
                 MessageBoxManager.Yes = buttonText[0];
                 MessageBoxManager.No = buttonText[1];
                 MessageBoxManager.Cancel = buttonText[2];
@@ -172,11 +172,11 @@ namespace VellaVo.ACADTools {
                 else if (defaultButtonMode == 3)
                     defaultButtonMessageBox = MessageBoxDefaultButton.Button3;
 
-                ignoreDefaultButton = true;
+                useDefaultButton = true;
             }
 
             MessageBoxManager.Register();
-            if (!ignoreDefaultButton) {
+            if (!useDefaultButton) {
                 msgbResponse = MessageBox.Show(msg, title, buttonsMessageBox, iconMessageBox);
             } else {
                 msgbResponse = MessageBox.Show(msg, title, buttonsMessageBox, iconMessageBox, defaultButtonMessageBox);
@@ -1209,8 +1209,8 @@ namespace VellaVo.ACADTools {
 
             FileStream fs = null;
             try {
-                string dumpText = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
-                FileInfo file = new FileInfo(dumpText);
+                string filename = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                FileInfo file = new FileInfo(filename);
                 fs = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             } catch (FileNotFoundException) {
                 return false;
@@ -1443,22 +1443,22 @@ namespace VellaVo.ACADTools {
 
                     for (int i = 0; i < NBF; i++) {
                         //Approach1: Copy
-                        String fullPathSource = "", filenameTarget = "";
+                        String fullPathTarget = "", filenameTarget = "";
                         String filenameSource = (String)files.GetValue(i);
                         String sourceName = Path.GetFileName(filenameSource);
                         if ("" == toFileSpec) {
                             filenameTarget = sourceName;
-                            fullPathSource = toPath + @"\" + filenameTarget;
+                            fullPathTarget = toPath + @"\" + filenameTarget;
                         } else {
                             filenameTarget = toFileSpec;
-                            fullPathSource = toPath + @"\" + filenameTarget;
+                            fullPathTarget = toPath + @"\" + filenameTarget;
                         }
                         Directory.CreateDirectory(@toPath);
                         DateTime sourceCreated = File.GetCreationTime((String)files.GetValue(i));
                         DateTime sourceModified = File.GetLastWriteTime((String)files.GetValue(i));
-                        File.Copy((String)files.GetValue(i), fullPathSource, true);
-                        File.SetCreationTime(fullPathSource, sourceCreated);
-                        File.SetLastWriteTime(fullPathSource, sourceModified);
+                        File.Copy((String)files.GetValue(i), fullPathTarget, true);
+                        File.SetCreationTime(fullPathTarget, sourceCreated);
+                        File.SetLastWriteTime(fullPathTarget, sourceModified);
 
                         String[] targetFiles = Directory.GetFiles( toPath , filenameTarget,  System.IO.SearchOption.TopDirectoryOnly);
                         if(targetFiles.Length != 1){
@@ -1579,13 +1579,13 @@ namespace VellaVo.ACADTools {
             Document doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
 
-            String resultList = "";
+            String clipboardText = "";
             if (null == resBuf) {
-                try { resultList = System.Windows.Forms.Clipboard.GetText(); } catch { return null; }
-                if (resultList == "DOS_CLIPBOARD")
+                try { clipboardText = System.Windows.Forms.Clipboard.GetText(); } catch { return null; }
+                if (clipboardText == "DOS_CLIPBOARD")
                     return "";
                 else
-                    return resultList;
+                    return clipboardText;
             } else {
                 Array resArray = resBuf.AsArray();
 
