@@ -1442,7 +1442,6 @@ namespace VellaVo.ACADTools {
                     int NBF = files.Length;
 
                     for (int i = 0; i < NBF; i++) {
-                        //Approach1: Copy
                         String fullPathTarget = "", filenameTarget = "";
                         String filenameSource = (String)files.GetValue(i);
                         String sourceName = Path.GetFileName(filenameSource);
