@@ -127,11 +127,11 @@ namespace VellaVo.ACADTools
                 {
                     xRec = (Xrecord)tr.GetObject(myDic.GetAt(key), OpenMode.ForWrite);
                     ResultBuffer resBuf = new ResultBuffer();
-                    resBuf.Add(new TypedValue(1, val.Name));
-                    resBuf.Add(new TypedValue(1, val.Font));
-                    resBuf.Add(new TypedValue(40, val.Height));
-                    resBuf.Add(new TypedValue(40, val.WidthFactor));
-                    resBuf.Add(new TypedValue(40, val.ObliqueAngle));
+                    resBuf.Add(new TypedValue((int)DxfCode.Text, val.Name));
+                    resBuf.Add(new TypedValue((int)DxfCode.Text, val.Font));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.Height));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.WidthFactor));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.ObliqueAngle));
              
                     xRec.Data = resBuf;
 
@@ -140,11 +140,11 @@ namespace VellaVo.ACADTools
                 {
                     xRec = new Xrecord();
                     ResultBuffer resBuf = new ResultBuffer();
-                    resBuf.Add(new TypedValue(1, val.Name));
-                    resBuf.Add(new TypedValue(1, val.Font));
-                    resBuf.Add(new TypedValue(40, val.Height));
-                    resBuf.Add(new TypedValue(40, val.WidthFactor));
-                    resBuf.Add(new TypedValue(40, val.ObliqueAngle));
+                    resBuf.Add(new TypedValue((int)DxfCode.Text, val.Name));
+                    resBuf.Add(new TypedValue((int)DxfCode.Text, val.Font));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.Height));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.WidthFactor));
+                    resBuf.Add(new TypedValue((int)DxfCode.Real, val.ObliqueAngle));
                     
 
                     xRec.Data = resBuf;
@@ -347,12 +347,12 @@ namespace VellaVo.ACADTools
                 try
                 {
                     xRec = (Xrecord)tr.GetObject(myDic.GetAt(key), OpenMode.ForWrite);
-                    xRec.Data = new ResultBuffer(new TypedValue[1] { new TypedValue(90, val) });
+                    xRec.Data = new ResultBuffer(new TypedValue[1] { new TypedValue((int)DxfCode.Int32, val) });
                 }
                 catch
                 {
                     xRec = new Xrecord();
-                    xRec.Data = new ResultBuffer(new TypedValue[1] { new TypedValue(90, val) });
+                    xRec.Data = new ResultBuffer(new TypedValue[1] { new TypedValue((int)DxfCode.Int32, val) });
 
                     myDic.SetAt(key, xRec);
                     tr.AddNewlyCreatedDBObject(xRec, true);
