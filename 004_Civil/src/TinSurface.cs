@@ -842,7 +842,7 @@ namespace VellaVo.BCTools
 
                     TypedValue[] tinFilterList = new TypedValue[1]
                     {
-                        new TypedValue(0, "BSYSCVDBTINSURFACE")
+                        new TypedValue((int)DxfCode.Start, "BSYSCVDBTINSURFACE")
                     };
                     SelectionFilter selectionFilter =   new SelectionFilter(tinFilterList);
 
@@ -863,7 +863,7 @@ namespace VellaVo.BCTools
 
                     TypedValue[] volumeFilterList = new TypedValue[1]
                     {
-                        new TypedValue(0, "BSYSCVDBTINVOLUMESURFACE")
+                        new TypedValue((int)DxfCode.Start, "BSYSCVDBTINVOLUMESURFACE")
                     };
                     selectionFilter =   new SelectionFilter(volumeFilterList);
 
